@@ -76,6 +76,11 @@ namespace LatticeFrameworkStudio
         /// </summary>
         public XmlDocument Document;
 
+        /// <summary>
+        /// The schema tree read from the server on a successful connect.
+        /// </summary>
+        internal SchemaNode DataObject;
+
         #endregion
     }
 }

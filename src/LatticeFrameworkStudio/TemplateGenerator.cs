@@ -205,7 +205,7 @@ namespace LatticeFrameworkStudio
             if (lastChar != @"\") outputPath += @"\";
             
 
-            Logger.Instance.Write("outputpath: " + outputPath, Logger.LogLevel.debug);
+            Logger.Instance.Write("outputpath: " + outputPath, Logger.LogLevel.Debug);
             if (!Directory.Exists(outputPath))
             {
                 Directory.CreateDirectory(outputPath);
@@ -359,7 +359,7 @@ namespace LatticeFrameworkStudio
                     string lastChar = outputPath.Substring(outputPath.Length - 1, 1);
                     if (lastChar != @"\") outputPath += @"\";
 
-                    Logger.Instance.Write("outputpath: " + outputPath, Logger.LogLevel.debug);
+                    Logger.Instance.Write("outputpath: " + outputPath, Logger.LogLevel.Debug);
 
                     if (!Directory.Exists(outputPath))
                     {

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using LatticeFramework.Core;
-using LatticeFramework.Core.Generics;
+using LatticeFrameworkStudio;
 
 namespace LatticeFramework.WindowsUI
 {
@@ -463,7 +462,7 @@ namespace LatticeFramework.WindowsUI
         /// </summary>
         private void InitializeDataSouceList()
         {
-            IList<DataSource> dataSources = ConfigurationManager.Instance.LoadDataSources();
+            IList<DataSource> dataSources = ConfigManager.Instance.GetDataSources();
             if (dataSources != null)
             {
                 foreach (DataSource ds in dataSources)
@@ -500,7 +499,7 @@ namespace LatticeFramework.WindowsUI
         /// </summary>
         private void UpdateServerList()
         {
-            List<ActiveDataObject> servers = ConfigurationManager.Instance.LoadServers(this.lbDataSource.SelectedItem.ToString());
+            List<ActiveDataObject> servers = ConfigManager.Instance.GetServersByDataSource(this.lbDataSource.SelectedItem.ToString());
             this.cmServerList.BeginUpdate();
             this.cmServerList.Text = string.Empty;
             this.cmServerList.Items.Clear();
@@ -526,7 +525,7 @@ namespace LatticeFramework.WindowsUI
             if (server == null)
             {
                 server = new ActiveDataObject();
-                // Trimmed so the name matches the one passed to DatasourceFactory below.
+                // Trimmed so the name matches the one passed to DataSourceFactory below.
                 server.DataSource = this.lbDataSource.SelectedItem.ToString().Trim();
                 server.Server = cmServerList.Text;
             }
@@ -577,19 +576,19 @@ namespace LatticeFramework.WindowsUI
                 user.Saved = this.chkEnableRememberUser.Checked;
                 server.Users.Add(user);
             }
-            IDatabaseEngine dataSource = DatasourceFactory.Instance.Create(this.lbDataSource.SelectedItem.ToString().Trim());
-            // The engine is given the values from the controls, not the fields of the server
+            IDataProvider dataSource = DataSourceFactory.Instance.Create(this.lbDataSource.SelectedItem.ToString().Trim());
+            // The provider is given the values from the controls, not the fields of the server
             // object.
             dataSource.Connect(cmServerList.Text, cmUserList.Text, txtPassword.Text, chkTrustConnection.Checked);
-            LatticeFramework.Core.DataObject dataObject = dataSource.Execute();
-            if (dataObject.ErrorMessage != null)
+            SchemaNode dataObject = dataSource.GetSchema();
+            if (dataObject.Alias != null)
             {
                 // The Connect button carries DialogResult.OK from the designer, so a click would
                 // close the dialog; clearing it here keeps the form open after a failed
                 // connection. It stays None for later clicks, which is why the success branch sets
                 // the form's DialogResult itself.
                 this.btnConnect.DialogResult = DialogResult.None;
-                MessageBox.Show(dataObject.ErrorMessage, "Connect to Server", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(dataObject.Alias, "Connect to Server", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 // Cancels any close already requested for this click, so the user can correct the
                 // entries and try again.
                 this.DialogResult = DialogResult.None;
@@ -603,7 +602,7 @@ namespace LatticeFramework.WindowsUI
                 this.server = server;
                 // The Remember flag is passed so the save step can decide whether passwords are
                 // kept.
-                ConfigurationManager.Instance.SaveServer(server, chkEnableRememberUser.Checked);
+                ConfigManager.Instance.SaveServer(server, chkEnableRememberUser.Checked);
                 this.DialogResult = DialogResult.OK;
             }
             Cursor.Current = Cursors.Default;

@@ -1,0 +1,91 @@
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace LatticeFrameworkStudio.Tests
+{
+    public class DocumentTests
+    {
+        private static void Click(MainForm form, string name)
+        {
+            TestEnvironment.Command(form, name).PerformClick();
+        }
+
+        private static TreeView ProductLine(MainForm form)
+        {
+            return TestEnvironment.Field<TreeView>(TestEnvironment.Field<SolutionExplorer>(form, "solutionExplorer"), "tvSolutionExplorer");
+        }
+
+        [Fact]
+        public void OpenEditSaveAndUndoADocument()
+        {
+            TestEnvironment.OnUiThread(() =>
+            {
+                TestEnvironment.ResetConfig();
+                string file = Path.Combine(TestEnvironment.NewFolder("Documents"), "notes.txt");
+                File.WriteAllText(file, "first line");
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    form.OpenDocument(file);
+                    form.OpenDocument(file);
+                    DocumentEditor editor = Application.OpenForms.OfType<DocumentEditor>().Single();
+                    Assert.Equal(file, editor.DocumentPath);
+
+                    RichTextBox text = TestEnvironment.Field<RichTextBox>(editor, "textBox");
+                    Assert.Equal("first line", text.Text);
+                    text.Select(text.TextLength, 0);
+                    text.SelectedText = " edited";
+                    Click(form, "mnuSave");
+                    Assert.Equal("first line edited", File.ReadAllText(file));
+
+                    Click(form, "mnuUndo");
+                    Assert.Equal("first line", text.Text);
+                }
+            });
+        }
+
+        [Fact]
+        public void SelectingATemplateShowsItAndAnEditIsSavedToTheConfiguration()
+        {
+            TestEnvironment.OnUiThread(() =>
+            {
+                TestEnvironment.ResetConfig();
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    TreeView tree = ProductLine(form);
+                    tree.SelectedNode = tree.Nodes[0].Nodes["Templates"].Nodes.Cast<TreeNode>().Single(n => n.Text == "Schema.xslt");
+                    TemplateInfo template = (TemplateInfo)form.PropertiesWindow.PropertyGrid.SelectedObject;
+                    Assert.Equal("schema", template.Tag);
+
+                    TypeDescriptor.GetProperties(template)["Extension"].SetValue(template, "md");
+                }
+                Assert.Contains("<extension>md</extension>", File.ReadAllText(TestEnvironment.BasePath + "Config.xml"));
+                Assert.Equal("md", ConfigManager.Instance.GetTemplate(TestEnvironment.BasePath + "Product Line/Templates/Schema.xslt").Extension);
+            });
+        }
+
+        [Fact]
+        public void GlobalSettingsShowThePathsAndAnEditIsSaved()
+        {
+            TestEnvironment.OnUiThread(() =>
+            {
+                TestEnvironment.ResetConfig();
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    Click(form, "mnuGlobalSettings");
+                    GlobalSetting settings = (GlobalSetting)form.PropertiesWindow.PropertyGrid.SelectedObject;
+                    Assert.Equal(TestEnvironment.BasePath + "Product Line/Generated", settings.GlobalOutPutPath);
+
+                    TypeDescriptor.GetProperties(settings)["GraphVizPath"].SetValue(settings, "/usr/bin");
+                }
+                Assert.Contains("graphvizpath=\"/usr/bin\"", File.ReadAllText(TestEnvironment.BasePath + "Config.xml"));
+                Assert.Equal("/usr/bin", ConfigManager.Instance.GlobalSetting().GraphVizPath);
+            });
+        }
+    }
+}

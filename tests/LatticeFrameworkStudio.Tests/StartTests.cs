@@ -1,0 +1,29 @@
+using System.Windows.Forms;
+using WeifenLuo.WinFormsUI.Docking;
+using Xunit;
+
+namespace LatticeFrameworkStudio.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartShowsProductLineAndPropertiesWithServerExplorerClosedForWantOfALicence()
+        {
+            TestEnvironment.OnUiThread(() =>
+            {
+                TestEnvironment.ResetConfig();
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    TreeView tree = TestEnvironment.Field<TreeView>(
+                        TestEnvironment.Field<SolutionExplorer>(form, "solutionExplorer"), "tvSolutionExplorer");
+                    Assert.Equal("Product Line", tree.Nodes[0].Text);
+                    Assert.NotNull(tree.Nodes[0].Nodes["Templates"]);
+                    Assert.NotNull(tree.Nodes[0].Nodes["Models"]);
+                    Assert.Equal(DockState.DockRight, form.PropertiesWindow.DockState);
+                    Assert.True(TestEnvironment.Field<ServerExplorer>(form, "serverExplorer").IsDisposed);
+                }
+            });
+        }
+    }
+}
