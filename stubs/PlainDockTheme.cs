@@ -1,8 +1,9 @@
 // Stand-in: a plain DockPanelSuite theme. DockPanelSuite 3.1.1 shows no content until
 // DockPanel.Theme is a theme of the program's own, and no theme package is served here. This one
 // takes the factories of a fresh DockPanel's default theme, except the auto-hide strip, which
-// stays hidden (the default strip covers the side panes under Mono).
+// stays hidden: it takes no room (the default strip covers the side panes under Mono).
 using System.Drawing;
+using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace LatticeFrameworkStudio
@@ -42,6 +43,11 @@ namespace LatticeFrameworkStudio
         {
             public HiddenAutoHideStrip(DockPanel panel) : base(panel)
             {
+            }
+
+            protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
+            {
+                base.SetBoundsCore(x, y, 0, 0, specified);
             }
 
             protected override Rectangle GetTabBounds(Tab tab)

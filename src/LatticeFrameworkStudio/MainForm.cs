@@ -54,15 +54,19 @@ namespace LatticeFrameworkStudio
             {
                 this.PropertiesWindow.PropertyGrid.SelectedObject = ((TemplateChangedEventArgs)e).Template;
             };
-            this.solutionExplorer.Show(this.dockPanel, DockState.DockLeft);
 
             // Without a licence the Server Explorer closes itself as it is made.
             this.serverExplorer = new ServerExplorer();
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            this.solutionExplorer.Show(this.dockPanel, DockState.DockLeft);
             if (!this.serverExplorer.IsDisposed)
             {
                 this.serverExplorer.Show(this.dockPanel, DockState.DockLeft);
             }
-
             this.PropertiesWindow.Show(this.dockPanel, DockState.DockRight);
         }
 

@@ -1,7 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using LatticeFramework.WindowsUI;
 using Xunit;
+using Timer = System.Windows.Forms.Timer;
 
 namespace LatticeFrameworkStudio.Tests
 {
@@ -17,6 +20,15 @@ namespace LatticeFrameworkStudio.Tests
             TestEnvironment.Field<Button>(login, "btnConnect").PerformClick();
         }
 
+        /// <summary>
+        /// Shows the dialog modally, as the Connect command does, and runs the steps in it.
+        /// </summary>
+        private static DialogResult ShowModal(LoginForm login, Action steps)
+        {
+            login.Shown += delegate { steps(); };
+            return login.ShowDialog();
+        }
+
         [Fact]
         public void ConnectDialogReadsTheServerTreeAndSavesServerAndUser()
         {
@@ -26,12 +38,10 @@ namespace LatticeFrameworkStudio.Tests
                 TestDatabases.Prepare();
                 using (LoginForm login = new LoginForm())
                 {
-                    login.Show();
                     Assert.Equal(new[] { "MySQL", "PostgreSQL", "SQLServer", "Oracle" },
                         TestEnvironment.Field<ListBox>(login, "lbDataSource").Items.Cast<string>());
-                    ConnectWith(login, TestDatabases.Password, false);
+                    Assert.Equal(DialogResult.OK, ShowModal(login, () => ConnectWith(login, TestDatabases.Password, false)));
 
-                    Assert.Equal(DialogResult.OK, login.DialogResult);
                     SchemaNode host = login.ActiveDataObject.DataObject;
                     Assert.Equal("host", host.Tag);
                     Assert.Equal("MySQL", host.DataSource);
@@ -53,10 +63,11 @@ namespace LatticeFrameworkStudio.Tests
                 // Connecting again to the saved server with "Remember password" keeps the password.
                 using (LoginForm login = new LoginForm())
                 {
-                    login.Show();
-                    TestEnvironment.Field<ComboBox>(login, "cmServerList").SelectedIndex = 0;
-                    ConnectWith(login, TestDatabases.Password, true);
-                    Assert.Equal(DialogResult.OK, login.DialogResult);
+                    Assert.Equal(DialogResult.OK, ShowModal(login, () =>
+                    {
+                        TestEnvironment.Field<ComboBox>(login, "cmServerList").SelectedIndex = 0;
+                        ConnectWith(login, TestDatabases.Password, true);
+                    }));
                 }
                 User user = ConfigManager.Instance.GetServersByDataSource("MySQL").Single().Users.Single();
                 Assert.Equal(TestDatabases.Password, user.Password);
@@ -70,14 +81,27 @@ namespace LatticeFrameworkStudio.Tests
             TestEnvironment.OnUiThread(() =>
             {
                 TestEnvironment.ResetConfig();
+                List<string> captions = null;
+                bool stillOpen = false;
                 using (LoginForm login = new LoginForm())
+                using (Timer later = new Timer())
                 {
-                    login.Show();
-                    var captions = TestEnvironment.AnswerMessageBoxes(() => ConnectWith(login, "wrong", false));
-                    Assert.Equal(new[] { "Connect to Server" }, captions);
-                    Assert.Equal(DialogResult.None, login.DialogResult);
+                    later.Interval = 500;
+                    later.Tick += delegate
+                    {
+                        later.Stop();
+                        stillOpen = login.Visible;
+                        login.Close();
+                    };
+                    ShowModal(login, () =>
+                    {
+                        captions = TestEnvironment.AnswerMessageBoxes(() => ConnectWith(login, "wrong", false));
+                        later.Start();
+                    });
                     Assert.Null(login.ActiveDataObject);
                 }
+                Assert.Equal(new[] { "Connect to Server" }, captions);
+                Assert.True(stillOpen);
                 Assert.Empty(ConfigManager.Instance.GetServersByDataSource("MySQL"));
 
                 IDataProvider provider = DataSourceFactory.Instance.Create("MySQL");

@@ -224,7 +224,6 @@ namespace LatticeFramework.WindowsUI
             // 
             // btnConnect
             // 
-            this.btnConnect.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.btnConnect.Location = new System.Drawing.Point(243, 10);
             this.btnConnect.Name = "btnConnect";
             this.btnConnect.Size = new System.Drawing.Size(75, 23);
@@ -583,10 +582,9 @@ namespace LatticeFramework.WindowsUI
             SchemaNode dataObject = dataSource.GetSchema();
             if (dataObject.Alias != null)
             {
-                // The Connect button carries DialogResult.OK from the designer, so a click would
-                // close the dialog; clearing it here keeps the form open after a failed
-                // connection. It stays None for later clicks, which is why the success branch sets
-                // the form's DialogResult itself.
+                // The Connect button carries no DialogResult (under Mono a button's DialogResult
+                // closes a modal dialog before this handler can clear it), so a failed connection
+                // leaves the form open and the success branch sets the form's DialogResult itself.
                 this.btnConnect.DialogResult = DialogResult.None;
                 MessageBox.Show(dataObject.Alias, "Connect to Server", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 // Cancels any close already requested for this click, so the user can correct the
