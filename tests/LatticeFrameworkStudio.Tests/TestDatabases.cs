@@ -39,6 +39,8 @@ namespace LatticeFrameworkStudio.Tests
                     "CREATE TABLE categories (id INT PRIMARY KEY, title VARCHAR(20) NULL) ENGINE=InnoDB;", mysql).ExecuteNonQuery();
             }
 
+            // PostgreSQL's foreign keys are named like the keys they reference: the provider's
+            // query reads a foreign key's column through the referenced key.
             using (NpgsqlConnection postgres = new NpgsqlConnection(connection))
             {
                 postgres.Open();
