@@ -33,14 +33,18 @@ namespace LatticeFrameworkStudio.Tests
             return database;
         }
 
-        private static void RunForm(SchemaNode schema, IList<TemplateInfo> templates, string key)
+        /// <summary>
+        /// Runs the form until it is done, and returns the messages it shows.
+        /// </summary>
+        private static List<string> RunForm(SchemaNode schema, IList<TemplateInfo> templates, string key)
         {
             using (CodeGenerationForm form = new CodeGenerationForm(schema, templates))
             {
                 form.OutputFolder = key;
                 form.Show();
                 TestEnvironment.PumpUntil(() => TestEnvironment.Field<Button>(form, "btnCancel").Text == "Close");
-                Assert.DoesNotContain(TestEnvironment.Field<ListBox>(form, "lbMessages").Items.Cast<string>(), m => m.StartsWith("Error"));
+                Assert.Equal("Generation finished.", TestEnvironment.Field<Label>(form, "lblStatus").Text);
+                return TestEnvironment.Field<ListBox>(form, "lbMessages").Items.Cast<string>().ToList();
             }
         }
 
@@ -55,7 +59,8 @@ namespace LatticeFrameworkStudio.Tests
                 SchemaNode database = ConnectedDatabase("MySQL", out key);
                 TestDatabases.Child(database.Children[0], "customer_details").IsInclude = false;
 
-                RunForm(database, MenuTemplates("MySQL", "Entity Classes"), key);
+                List<string> messages = RunForm(database, MenuTemplates("MySQL", "Entity Classes"), key);
+                Assert.Contains("Entity orders: order.cs", messages);
 
                 string entities = Path.Combine(folder, "Entities");
                 Assert.Equal(new[] { "category.cs", "customer.cs", "order.cs" },
