@@ -102,9 +102,10 @@ namespace LatticeFrameworkStudio
             }
 
             this.lblStatus.Text = info.Message;
-            // The generator reuses one ProgressInfo per template, so a report may arrive after a
-            // later one has changed it: each file is listed once.
-            string line = info.Kind + " " + info.TableName + ": " + info.OutputPath;
+            // The generator reuses one ProgressInfo per template and moves on to the next table
+            // before a report is shown, so only the file, set just before each report, is listed,
+            // and each file once.
+            string line = info.Kind + ": " + info.OutputPath;
             if (info.OutputPath != null && !this.lbMessages.Items.Contains(line))
             {
                 this.lbMessages.Items.Add(line);

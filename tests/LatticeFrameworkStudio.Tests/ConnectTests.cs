@@ -170,6 +170,11 @@ namespace LatticeFrameworkStudio.Tests
             Assert.Equal(21, column.Depth);
             Assert.Equal("NumberField", column.Children[0].Attributes["type"]);
             Assert.Equal("1:1", details.Children[1].Children.Single(k => k.Tag == "fkey").Children.Single().Attributes["type"]);
+
+            // The reader stops at the first type the map lacks: every MariaDB type is mapped.
+            SchemaNode allTypes = provider.GetEntitySchema("all_types", TestDatabases.Database, host.Id);
+            Assert.Equal(39, allTypes.Children[0].Children.Count);
+            Assert.All(allTypes.Children[0].Children, c => Assert.NotNull(c.Attributes["type"]));
         }
 
         [Fact]

@@ -60,10 +60,11 @@ namespace LatticeFrameworkStudio.Tests
                 TestDatabases.Child(database.Children[0], "customer_details").IsInclude = false;
 
                 List<string> messages = RunForm(database, MenuTemplates("MySQL", "Entity Classes"), key);
-                Assert.Contains("Entity orders: order.cs", messages);
+                Assert.Contains("Entity: order.cs", messages);
+                Assert.Contains("Entity: all_type.cs", messages);
 
                 string entities = Path.Combine(folder, "Entities");
-                Assert.Equal(new[] { "category.cs", "customer.cs", "order.cs" },
+                Assert.Equal(new[] { "all_type.cs", "category.cs", "customer.cs", "order.cs" },
                     Directory.GetFiles(entities).Select(Path.GetFileName).OrderBy(f => f));
                 string order = File.ReadAllText(Path.Combine(entities, "order.cs"));
                 Assert.Contains("public class orders", order);

@@ -15,6 +15,16 @@ namespace LatticeFrameworkStudio.Tests
         public const string Password = "lattice";
         public const string Database = "lattice_test";
 
+        /// <summary>
+        /// A column of every MariaDB type.
+        /// </summary>
+        public const string AllMySqlTypes =
+            "c1 TINYINT, c2 SMALLINT, c3 MEDIUMINT, c4 INT, c5 BIGINT, c6 DECIMAL(5,2), c7 FLOAT, c8 DOUBLE, c9 BIT(3)," +
+            " c10 DATE, c11 DATETIME, c12 TIMESTAMP NULL, c13 TIME, c14 YEAR, c15 CHAR(2), c16 VARCHAR(5), c17 BINARY(2)," +
+            " c18 VARBINARY(5), c19 TINYBLOB, c20 BLOB, c21 MEDIUMBLOB, c22 LONGBLOB, c23 TINYTEXT, c24 TEXT, c25 MEDIUMTEXT," +
+            " c26 LONGTEXT, c27 ENUM('x','y'), c28 SET('x','y'), c29 JSON, c30 GEOMETRY, c31 POINT, c32 LINESTRING," +
+            " c33 POLYGON, c34 MULTIPOINT, c35 MULTILINESTRING, c36 MULTIPOLYGON, c37 GEOMETRYCOLLECTION, c38 UUID, c39 INET6";
+
         private static bool prepared;
 
         public static void Prepare()
@@ -36,7 +46,9 @@ namespace LatticeFrameworkStudio.Tests
                     " FOREIGN KEY (customer_id) REFERENCES customers(id)) ENGINE=InnoDB;" +
                     "CREATE TABLE customer_details (customer_id INT PRIMARY KEY," +
                     " FOREIGN KEY (customer_id) REFERENCES customers(id)) ENGINE=InnoDB;" +
-                    "CREATE TABLE categories (id INT PRIMARY KEY, title VARCHAR(20) NULL) ENGINE=InnoDB;", mysql).ExecuteNonQuery();
+                    "CREATE TABLE categories (id INT PRIMARY KEY, title VARCHAR(20) NULL) ENGINE=InnoDB;" +
+                    "DROP TABLE IF EXISTS all_types;" +
+                    "CREATE TABLE all_types (" + AllMySqlTypes + ") ENGINE=InnoDB;", mysql).ExecuteNonQuery();
             }
 
             // PostgreSQL's foreign keys are named like the keys they reference: the provider's
