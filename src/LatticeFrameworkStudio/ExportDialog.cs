@@ -32,8 +32,7 @@ namespace LatticeFrameworkStudio
             label.AutoSize = true;
             this.txtFile.Location = new Point(12, 35);
             this.txtFile.Width = 380;
-            this.txtFile.Text = Path.Combine(Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-                "Product Line"), "Models"), schema.Name + ".xml");
+            this.txtFile.Text = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Product Line", "Models", schema.Name + ".xml");
             this.btnBrowse.Text = "...";
             this.btnBrowse.Location = new Point(398, 34);
             this.btnBrowse.Width = 30;

@@ -85,7 +85,7 @@ namespace LatticeFrameworkStudio.Tests
 
                 RunForm(database, MenuTemplates("PostgreSQL", "Schema Dictionary"), key);
 
-                string text = File.ReadAllText(Path.Combine(Path.Combine(folder, "Schemas"), "lattice_test.txt"));
+                string text = File.ReadAllText(Path.Combine(folder, "Schemas", "lattice_test.txt"));
                 Assert.Contains("Table orders", text);
                 Assert.Contains("customer_id integer not null references customers", text);
                 Assert.Contains("name character varying(50) not null", text);
@@ -241,7 +241,7 @@ namespace LatticeFrameworkStudio.Tests
                     Assert.Equal(new[] { "Generate" }, TestEnvironment.AnswerMessageBoxes(generate.PerformClick));
                 }
 
-                string text = File.ReadAllText(Path.Combine(Path.Combine(folder, "Entities"), "%entity%.cs"));
+                string text = File.ReadAllText(Path.Combine(folder, "Entities", "%entity%.cs"));
                 Assert.Contains("public class Books", text);
                 Assert.Contains("public class Authors", text);
             });

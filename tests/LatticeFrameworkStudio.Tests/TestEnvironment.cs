@@ -73,7 +73,7 @@ namespace LatticeFrameworkStudio.Tests
 
         public static string NewFolder(string name)
         {
-            string folder = Path.Combine(Path.Combine(BasePath, "Product Line"), name);
+            string folder = Path.Combine(BasePath, "Product Line", name);
             if (Directory.Exists(folder))
             {
                 Directory.Delete(folder, true);
