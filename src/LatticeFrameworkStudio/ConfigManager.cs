@@ -280,22 +280,22 @@ namespace LatticeFrameworkStudio
         {
             XmlDocument xmlDoc = this.CreateXmlDocument(ConfigFileName);
 
-            XmlNodeList nodelist = xmlDoc.SelectNodes("config//templates//template[@name='" + template.Name + "']");
-            foreach (XmlNode xmlElement in nodelist)
+            XmlNodeList nodelist = xmlDoc.SelectNodes("config//templates//template");
+            foreach (XmlElement xmlElement in nodelist)
             {
                 XmlNode pathNode = xmlElement.SelectSingleNode("path");
-                if (pathNode.InnerText == template.Path)
+                if (xmlElement.GetAttribute("name") == template.Name && pathNode.InnerText.Replace("%basepath%", _basePath) == template.Path)
                 {
                     xmlElement.ParentNode.RemoveChild(xmlElement);
                 }
             }
             //删除菜单配置
             string _itemName = template.Path + template.Name;
-            XmlNodeList menunodelist = xmlDoc.SelectNodes("config//contextmenus//contextmenu//menuitem[@template='" +
-                 _itemName + "']");
-            foreach (XmlNode xmlElement in menunodelist)
+            XmlNodeList menunodelist = xmlDoc.SelectNodes("config//contextmenus//contextmenu//menuitem");
+            foreach (XmlElement xmlElement in menunodelist)
             {
-                xmlElement.ParentNode.RemoveChild(xmlElement);
+                if (xmlElement.GetAttribute("template").Replace("%basepath%", _basePath) == _itemName)
+                    xmlElement.ParentNode.RemoveChild(xmlElement);
             }
 
             xmlDoc.Save(_basePath + ConfigFileName);
@@ -564,7 +564,7 @@ namespace LatticeFrameworkStudio
                                 string targetDirectory = templateChildNode.InnerText.Replace("%globaloutputpath%", globalpath);
                                 if (targetDirectory == string.Empty)
                                 { targetDirectory = globalpath; }
-                                string endChar = targetDirectory.Substring(targetDirectory.Length - 1, 1);
+                                string endChar = targetDirectory == string.Empty ? @"\" : targetDirectory.Substring(targetDirectory.Length - 1, 1);
                                 if (endChar != @"\")
                                 { targetDirectory += @"\"; }
 
@@ -706,8 +706,14 @@ namespace LatticeFrameworkStudio
                     {
                         XmlNode oldNode = xmlElement.SelectSingleNode(e.PropertyName.ToLower());
                         XmlElement newNode = xmlDoc.CreateElement(e.PropertyName.ToLower());
-                        newNode.InnerText = ti.GetType().GetProperty(e.PropertyName).GetValue(ti, null).ToString().ToLower();
-                        xmlElement.ReplaceChild(newNode, oldNode);
+                        // Names and paths keep their case; true and false are written in lower case.
+                        object value = ti.GetType().GetProperty(e.PropertyName).GetValue(ti, null);
+                        newNode.InnerText = value is bool ? value.ToString().ToLower() : value.ToString();
+                        // A setting that the file leaves out is added.
+                        if (oldNode == null)
+                            xmlElement.AppendChild(newNode);
+                        else
+                            xmlElement.ReplaceChild(newNode, oldNode);
                         xmlDoc.Save(_basePath + ConfigFileName);
                         this.InitilizeConfigItem();
                     }

@@ -24,13 +24,14 @@ namespace LatticeFrameworkStudio
         {
             var fd = new FolderBrowserDialog();
             fd.Description = "Please select the directory where the generated code will be saved.";
-            // value.ToString() throws when the property value is null.
-            fd.SelectedPath = value.ToString();
+            // A path that was never set is null and opens the dialog with no folder selected.
+            fd.SelectedPath = Convert.ToString(value);
 
             if (fd.ShowDialog() == DialogResult.OK)
             {
                 value = fd.SelectedPath;
             }
+            fd.Dispose();
             // On cancel the original value is returned unchanged.
             return value;
         }

@@ -369,9 +369,8 @@ namespace LatticeFrameworkStudio
 
                     var type = "TextField";
                     // The "type" attribute is read back here. A SQL type missing from SqlTypeMap
-                    // leaves it unset, and this lookup or ToString can then fail; the catch ends
-                    // the whole column list at that point.
-                    var sType = infoNode.Attributes["type"].ToString();
+                    // leaves it unset, and the column keeps the default TextField.
+                    var sType = infoNode.Attributes["type"];
                     if (sType == "text")
                     {
                         type = "TextArea";
@@ -579,13 +578,12 @@ namespace LatticeFrameworkStudio
                     constraintNode.Qualifier = "fk";
                     constraintNode.Depth = 22;
 
-                    // In this query COLUMNS is filtered by table name but not by schema. A table
-                    // with the same name in another schema can return extra rows for the same key
-                    // column.
+                    // COLUMNS is joined in the key's own schema, so a table of the same name in
+                    // another schema adds no rows.
                     var strFkCommandString = "SELECT KCU.CONSTRAINT_NAME,KCU.COLUMN_NAME as FK_Column,KCU.REFERENCED_TABLE_NAME PK_Table," +
                                              "C.data_type,C.CHARACTER_MAXIMUM_LENGTH " +
                                              "FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE KCU " +
-                                             "INNER JOIN INFORMATION_SCHEMA.COLUMNS C on KCU.COLUMN_NAME = C.COLUMN_NAME " +
+                                             "INNER JOIN INFORMATION_SCHEMA.COLUMNS C on KCU.COLUMN_NAME = C.COLUMN_NAME AND C.TABLE_SCHEMA = KCU.TABLE_SCHEMA " +
                                              "WHERE C.TABLE_NAME = ?tableName AND KCU.TABLE_NAME = ?tableName " +
                                              "AND KCU.CONSTRAINT_SCHEMA = ?tableSchema AND KCU.CONSTRAINT_NAME = ?constraintName";
 

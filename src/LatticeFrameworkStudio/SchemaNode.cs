@@ -206,8 +206,8 @@ namespace LatticeFrameworkStudio
             _xmlWriter.Flush();
         }
         /// <summary>
-        /// Children are copied as new nodes, but the attribute collection and parent link are
-        /// shared, so changing attributes on a copy changes the source.
+        /// Children are copied as new nodes with their own attributes; a copied child whose source
+        /// points to its source parent points to the copied parent.
         /// </summary>
         private void CopyToDepth(SchemaNode schemaFrom, SchemaNode schemaTo)
         {
@@ -216,7 +216,7 @@ namespace LatticeFrameworkStudio
             schemaTo.Name = schemaFrom.Name;
             schemaTo.DataSource = schemaFrom.DataSource;
             schemaTo.IsInclude = schemaFrom.IsInclude;
-            schemaTo._attributes = schemaFrom._attributes;
+            schemaTo._attributes = new NameValueCollection(schemaFrom._attributes);
             schemaTo._root = schemaFrom._root;
 
             SchemaNode metadata;
@@ -226,6 +226,8 @@ namespace LatticeFrameworkStudio
                 schemaTo.Children.Add(metadata);
 
                 CopyToDepth(d, metadata);
+                if (d._root == schemaFrom)
+                    metadata._root = schemaTo;
             }
         }
 
@@ -249,9 +251,11 @@ namespace LatticeFrameworkStudio
             }
 
             SchemaNode child;
-            // Every child XML node, including text and comments, becomes a SchemaNode.
+            // Every child element becomes a SchemaNode; text and comments are skipped.
             foreach (XmlNode n in parent.ChildNodes)
             {
+                if (n.NodeType != XmlNodeType.Element)
+                    continue;
                 child = new SchemaNode();
                 ConstructTree(ref child, n);
 
@@ -285,7 +289,7 @@ namespace LatticeFrameworkStudio
         /// <returns></returns>
         public SchemaNode FindById(string id)
         {
-            SchemaNode metadata = null;
+            SchemaNode metadata = this.Root.Id == id ? this.Root : null;
 
             //find it in the tree first..
             GetByID(id, this.Root, ref metadata);

@@ -277,6 +277,7 @@ namespace LatticeFrameworkStudio
 
                 if (key != string.Empty)
                 {
+                    this.menuConfig = this.menuConfigs[key];
                     this.BuildGenerateMenu(key);
                 }
 
@@ -296,18 +297,23 @@ namespace LatticeFrameworkStudio
                         this.contextMenuStrip1.Items["btnExportSchemaMetadata"].Visible = true;
                         if (this.menuConfig.Attributes["text"] != null)
                         {
-                            this.contextMenuStrip1.Items[this.menuConfig.Attributes["text"].Value].Visible = true;
+                            this.contextMenuStrip1.Items["generate"].Visible = true;
                         }
                         break;
                     case "dbschema":
                         if (this.menuConfig.Attributes["text"] != null)
                         {
-                            this.contextMenuStrip1.Items[this.menuConfig.Attributes["text"].Value].Visible = true;
+                            this.contextMenuStrip1.Items["generate"].Visible = true;
                         }
                         break;
                     default:
                         break;
                 }
+            }
+            else
+            {
+                // Right-clicking empty space selects no node, and no command acts without one.
+                e.Cancel = true;
             }
         }
 
@@ -342,6 +348,7 @@ namespace LatticeFrameworkStudio
                 ss.OutputFolder = key;
 
                 ss.ShowDialog();
+                ss.Dispose();
             }
             else
             {
@@ -421,9 +428,9 @@ namespace LatticeFrameworkStudio
                 string text = menu.Attributes["text"].Value;
 
                 ToolStripMenuItem generateMenu = new ToolStripMenuItem(text);
-                // The generate menu is named by its text, which is how Opening later finds it
-                // through Items[text].
-                generateMenu.Name = text;
+                // The generate menu is named "generate", which is how the next build removes it
+                // and Opening finds it.
+                generateMenu.Name = "generate";
 
                 generateMenu.Image = this.tvServerExplorer.ImageList.Images[26];
 
@@ -453,6 +460,7 @@ namespace LatticeFrameworkStudio
             expore.OutputFolder = metadata.Id;
 
             expore.ShowDialog();
+            expore.Dispose();
         }
     }
 }

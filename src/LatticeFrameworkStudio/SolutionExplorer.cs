@@ -44,10 +44,13 @@ namespace LatticeFrameworkStudio
 
             // The root is handled on its own before the recursive pass. Both calls must run after
             // LoadSolution, because they act on native items that exist only once nodes are in the
-            // tree.
-            HideCheckBox(this.tvSolutionExplorer.Nodes[0]);
+            // tree; without a Product Line folder the tree is empty.
+            if (this.tvSolutionExplorer.Nodes.Count > 0)
+            {
+                HideCheckBox(this.tvSolutionExplorer.Nodes[0]);
 
-            HideCheckBoxes(this.tvSolutionExplorer.Nodes[0]);
+                HideCheckBoxes(this.tvSolutionExplorer.Nodes[0]);
+            }
             if (RefreshHandler == null)
                 RefreshHandler = ReloadTemplates;
             // ConfigManager.Refresh is static, so each template held in selectedTemplates is
@@ -287,6 +290,7 @@ namespace LatticeFrameworkStudio
             {
                 this.components.Dispose();
             }
+            ConfigManager.Refresh -= this.ReloadTemplates;
             base.Dispose(disposing);
         }
 
@@ -383,7 +387,8 @@ namespace LatticeFrameworkStudio
             Cursor.Current = Cursors.WaitCursor;
             this.tvSolutionExplorer.BeginUpdate();
 
-            this.tvSolutionExplorer.Nodes.Add(root);
+            if (root != null)
+                this.tvSolutionExplorer.Nodes.Add(root);
             
             this.tvSolutionExplorer.EndUpdate();
             Cursor.Current = Cursors.Default;
@@ -559,6 +564,11 @@ namespace LatticeFrameworkStudio
                     this.contextMenuStrip1.Items["btnOpen"].Visible = false;
                 }
             }
+            else
+            {
+                // Right-clicking empty space selects no node, and no command acts without one.
+                e.Cancel = true;
+            }
         }
 
         private void tvSolutionExplorer_MouseDown(object sender, MouseEventArgs e)
@@ -660,6 +670,9 @@ namespace LatticeFrameworkStudio
             {
                 string key = templateKeys[i];
                 selectedTemplates[key] = ConfigManager.Instance.GetTemplate(key);
+                // A template removed from the configuration is no longer selected.
+                if (selectedTemplates[key] == null)
+                    selectedTemplates.Remove(key);
             }
         }
     }

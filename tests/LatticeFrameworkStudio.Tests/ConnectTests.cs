@@ -171,7 +171,7 @@ namespace LatticeFrameworkStudio.Tests
             Assert.Equal("NumberField", column.Children[0].Attributes["type"]);
             Assert.Equal("1:1", details.Children[1].Children.Single(k => k.Tag == "fkey").Children.Single().Attributes["type"]);
 
-            // The reader stops at the first type the map lacks: every MariaDB type is mapped.
+            // Every MariaDB type is mapped.
             SchemaNode allTypes = provider.GetEntitySchema("all_types", TestDatabases.Database, host.Id);
             Assert.Equal(39, allTypes.Children[0].Children.Count);
             Assert.All(allTypes.Children[0].Children, c => Assert.NotNull(c.Attributes["type"]));
@@ -190,7 +190,7 @@ namespace LatticeFrameworkStudio.Tests
             Assert.Equal("dummy", orders.Children[0].Text);
 
             SchemaNode expanded = provider.GetEntitySchema(orders.Text, TestDatabases.Database, host.Id);
-            AssertKeyedColumns(expanded, "order_id", "customer_id", "customers");
+            AssertKeyedColumns(expanded, "order_id", "buyer_id", "customers");
             Assert.Equal("date", TestDatabases.Child(expanded.Children[0], "placed").Attributes["type"]);
 
             SchemaNode customers = provider.GetEntitySchema("public.customers", TestDatabases.Database, host.Id);

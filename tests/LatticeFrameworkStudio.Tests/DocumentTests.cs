@@ -1,8 +1,11 @@
 using System.ComponentModel;
+using System.Drawing.Design;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
 using Xunit;
+using Timer = System.Windows.Forms.Timer;
 
 namespace LatticeFrameworkStudio.Tests
 {
@@ -53,6 +56,13 @@ namespace LatticeFrameworkStudio.Tests
             TestEnvironment.OnUiThread(() =>
             {
                 TestEnvironment.ResetConfig();
+                // The configuration may leave a template's setting out.
+                XmlDocument config = new XmlDocument();
+                config.Load(TestEnvironment.BasePath + "Config.xml");
+                XmlNode isAppend = config.SelectSingleNode("config/templates/template[@name='Schema.xslt']/isappend");
+                isAppend.ParentNode.RemoveChild(isAppend);
+                config.Save(TestEnvironment.BasePath + "Config.xml");
+                ConfigManager.Instance.Load();
                 using (MainForm form = new MainForm())
                 {
                     form.Show();
@@ -62,8 +72,25 @@ namespace LatticeFrameworkStudio.Tests
                     Assert.Equal("schema", template.Tag);
 
                     TypeDescriptor.GetProperties(template)["Extension"].SetValue(template, "md");
+                    template = ConfigManager.Instance.GetTemplate(template.Path + template.Name);
+                    TypeDescriptor.GetProperties(template)["IsAppend"].SetValue(template, true);
+
+                    // The output folder's editor opens on a path that was never set; closing it keeps none.
+                    using (Timer close = new Timer())
+                    {
+                        close.Interval = 200;
+                        close.Tick += delegate
+                        {
+                            Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close());
+                        };
+                        close.Start();
+                        UITypeEditor editor = (UITypeEditor)TypeDescriptor.GetProperties(template)["TargetDirectory"].GetEditor(typeof(UITypeEditor));
+                        Assert.Null(editor.EditValue(null, null, null));
+                    }
                 }
-                Assert.Contains("<extension>md</extension>", File.ReadAllText(TestEnvironment.BasePath + "Config.xml"));
+                config.Load(TestEnvironment.BasePath + "Config.xml");
+                Assert.Equal("md", config.SelectSingleNode("config/templates/template[@name='Schema.xslt']/extension").InnerText);
+                Assert.Equal("true", config.SelectSingleNode("config/templates/template[@name='Schema.xslt']/isappend").InnerText);
                 Assert.Equal("md", ConfigManager.Instance.GetTemplate(TestEnvironment.BasePath + "Product Line/Templates/Schema.xslt").Extension);
             });
         }

@@ -87,7 +87,7 @@ namespace LatticeFrameworkStudio.Tests
 
                 string text = File.ReadAllText(Path.Combine(folder, "Schemas", "lattice_test.txt"));
                 Assert.Contains("Table orders", text);
-                Assert.Contains("customer_id integer not null references customers", text);
+                Assert.Contains("buyer_id integer not null references customers", text);
                 Assert.Contains("name character varying(50) not null", text);
             });
         }
@@ -129,7 +129,7 @@ namespace LatticeFrameworkStudio.Tests
         private static SchemaNode LoadedSchema(params string[] tables)
         {
             XmlDocument document = new XmlDocument();
-            document.LoadXml("<schema name=\"shop\"><entities>" + string.Concat(tables.Select(t =>
+            document.LoadXml("<schema name=\"shop\"><!-- tables --><entities>" + string.Concat(tables.Select(t =>
                 "<entity name=\"" + t + "\"><columns><column name=\"id\" type=\"integer\" nullable=\"false\" /></columns></entity>"))
                 + "</entities></schema>");
             return new SchemaNode().Create(document);
@@ -234,6 +234,11 @@ namespace LatticeFrameworkStudio.Tests
 
                     tree.SelectedNode = tree.Nodes[0].Nodes["Models"].Nodes.Cast<TreeNode>().Single(n => n.Text == "shop.xml");
                     TestEnvironment.Field<ToolStripMenuItem>(explorer, "btnActiveModel").PerformClick();
+
+                    // Setting the model clears the selection: the menu does not open on no node.
+                    ContextMenuStrip menu = TestEnvironment.Field<ContextMenuStrip>(explorer, "contextMenuStrip1");
+                    menu.Show(tree, new System.Drawing.Point(5, tree.Height - 5));
+                    Assert.False(menu.Visible);
                     TreeNode template = tree.Nodes[0].Nodes["Templates"].Nodes.Cast<TreeNode>().Single(n => n.Text == "Entity.xslt");
                     template.Checked = true;
                     TestEnvironment.Call(explorer, "tvSolutionExplorer_AfterCheck", tree, new TreeViewEventArgs(template, TreeViewAction.ByMouse));

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 using Xunit;
@@ -22,6 +23,23 @@ namespace LatticeFrameworkStudio.Tests
                     Assert.NotNull(tree.Nodes[0].Nodes["Models"]);
                     Assert.Equal(DockState.DockRight, form.PropertiesWindow.DockState);
                     Assert.True(TestEnvironment.Field<ServerExplorer>(form, "serverExplorer").IsDisposed);
+                }
+
+                // Without a Product Line folder the program starts with an empty tree.
+                string productLine = TestEnvironment.BasePath + "Product Line";
+                Directory.Move(productLine, productLine + " aside");
+                try
+                {
+                    using (MainForm form = new MainForm())
+                    {
+                        form.Show();
+                        Assert.Empty(TestEnvironment.Field<TreeView>(
+                            TestEnvironment.Field<SolutionExplorer>(form, "solutionExplorer"), "tvSolutionExplorer").Nodes);
+                    }
+                }
+                finally
+                {
+                    Directory.Move(productLine + " aside", productLine);
                 }
             });
         }

@@ -6,7 +6,7 @@ namespace LatticeFrameworkStudio.Tests
     /// <summary>
     /// The local MariaDB and PostgreSQL test databases (the login is made by .ci/run): customers,
     /// orders (a foreign key to customers), customer_details (a key that is both primary and
-    /// foreign) and categories.
+    /// foreign) and categories; MariaDB's second database holds a table of the same name.
     /// </summary>
     internal static class TestDatabases
     {
@@ -47,12 +47,11 @@ namespace LatticeFrameworkStudio.Tests
                     "CREATE TABLE customer_details (customer_id INT PRIMARY KEY," +
                     " FOREIGN KEY (customer_id) REFERENCES customers(id)) ENGINE=InnoDB;" +
                     "CREATE TABLE categories (id INT PRIMARY KEY, title VARCHAR(20) NULL) ENGINE=InnoDB;" +
-                    "DROP TABLE IF EXISTS all_types;" +
+                    "DROP TABLE IF EXISTS all_types, lattice_test_copy.orders;" +
+                    "CREATE TABLE lattice_test_copy.orders (id INT PRIMARY KEY, customer_id INT NOT NULL) ENGINE=InnoDB;" +
                     "CREATE TABLE all_types (" + AllMySqlTypes + ") ENGINE=InnoDB;", mysql).ExecuteNonQuery();
             }
 
-            // PostgreSQL's foreign keys are named like the keys they reference: the provider's
-            // query reads a foreign key's column through the referenced key.
             using (NpgsqlConnection postgres = new NpgsqlConnection(connection))
             {
                 postgres.Open();
@@ -60,7 +59,7 @@ namespace LatticeFrameworkStudio.Tests
                     "DROP TABLE IF EXISTS customer_details, orders, customers;" +
                     "CREATE TABLE customers (customer_id SERIAL PRIMARY KEY, name VARCHAR(50) NOT NULL, notes TEXT," +
                     " active BOOLEAN NOT NULL DEFAULT true, balance NUMERIC(10,2), created TIMESTAMP);" +
-                    "CREATE TABLE orders (order_id INT PRIMARY KEY, customer_id INT NOT NULL REFERENCES customers(customer_id), placed DATE);" +
+                    "CREATE TABLE orders (order_id INT PRIMARY KEY, buyer_id INT NOT NULL REFERENCES customers(customer_id), placed DATE);" +
                     "CREATE TABLE customer_details (customer_id INT PRIMARY KEY REFERENCES customers(customer_id));", postgres).ExecuteNonQuery();
             }
             prepared = true;
