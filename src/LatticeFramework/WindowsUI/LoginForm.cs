@@ -113,9 +113,10 @@ namespace LatticeFramework.WindowsUI
             InitializeComponent();
             // Must run before UpdateServerList, which reads lbDataSource.SelectedItem. Setting
             // SelectedIndex to 0 inside it fires lbDataSource_SelectedIndexChanged, so the server
-            // list is filled there and then again on the next line.
+            // list is filled there and then again below; a list that failed to load selects none.
             InitializeDataSouceList();
-            UpdateServerList();
+            if (this.lbDataSource.SelectedItem != null)
+                UpdateServerList();
         }
         /// <summary>
         /// Dispose the form's components
@@ -674,6 +675,9 @@ namespace LatticeFramework.WindowsUI
         private void cmServerList_SelectedIndexChanged(object sender, EventArgs e)
         {
             ActiveDataObject server = this.cmServerList.SelectedItem as ActiveDataObject;
+            // Clearing the list for another data source leaves no server selected.
+            if (server == null)
+                return;
             // Setting Checked fires chkTrustConnection_CheckedChanged, which may clear the user
             // fields. The user list is therefore refilled afterwards.
             this.chkTrustConnection.Checked = server.Trust;
@@ -690,6 +694,9 @@ namespace LatticeFramework.WindowsUI
         private void cmUserList_SelectedIndexChanged(object sender, EventArgs e)
         {
             User user = this.cmUserList.SelectedItem as User;
+            // Clearing the list for another server or data source leaves no user selected.
+            if (user == null)
+                return;
             this.txtPassword.Text = user.Password;
             this.chkEnableRememberUser.Checked = user.Saved;
         }

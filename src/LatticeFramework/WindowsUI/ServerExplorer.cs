@@ -152,6 +152,7 @@ namespace LatticeFramework.WindowsUI
                 MetadataForm metadataForm = new MetadataForm(subDataObject);
 
                 metadataForm.ShowDialog();
+                metadataForm.Dispose();
 
             });
             // 
@@ -309,6 +310,7 @@ namespace LatticeFramework.WindowsUI
                 // hidden and shows only for "schema" or "dbschema".
                 if (dbserver != string.Empty)
                 {
+                    currentNode = contextMenus[dbserver];
                     AppendSubMenu(dbserver);
                 }
 
@@ -326,15 +328,20 @@ namespace LatticeFramework.WindowsUI
                     case "schema":
                         this.contextMenuStrip1.Items["btnExportSchemaMetadata"].Visible = true;
                         if (currentNode.Attributes["text"] != null)
-                            this.contextMenuStrip1.Items[currentNode.Attributes["text"].Value].Visible = true;
+                            this.contextMenuStrip1.Items["generate"].Visible = true;
                         break;
                     case "dbschema":
                         if (currentNode.Attributes["text"] != null)
-                            this.contextMenuStrip1.Items[currentNode.Attributes["text"].Value].Visible = true;
+                            this.contextMenuStrip1.Items["generate"].Visible = true;
                         break;
                     default:
                         break;
                 }
+            }
+            else
+            {
+                // Right-clicking empty space selects no node, and no command acts without one.
+                e.Cancel = true;
             }
         }
 
@@ -369,6 +376,7 @@ namespace LatticeFramework.WindowsUI
             {
                 CodeGeneration generateCodeFromTemplate = new CodeGeneration(metadataObject, templates);
                 generateCodeFromTemplate.ShowDialog();
+                generateCodeFromTemplate.Dispose();
             }
             else
             {
@@ -440,7 +448,7 @@ namespace LatticeFramework.WindowsUI
             {
                 string key = xmlNode.Attributes["text"].Value;
                 ToolStripMenuItem generateMenu = new ToolStripMenuItem(key);
-                generateMenu.Name = key;
+                generateMenu.Name = "generate";
                 // Index 17 is the "script_(start)_16x16.gif" image set in InitializeComponent.
                 generateMenu.Image = this.imageList1.Images[17];
                 this.contextMenuStrip1.Items.Add(generateMenu);

@@ -126,11 +126,15 @@ namespace LatticeFramework.WindowsUI
             PopulateTree();
             // Order matters: checkboxes are hidden after the tree exists; the root is hidden
             // first, then SetCheckNode covers folders and non-template files.
-            SetUncheckCheckBox(tvSolutionExplorer.Nodes[0]);
-            SetCheckNode(tvSolutionExplorer.Nodes[0]);
+            // Without a Product Line folder the tree is empty.
+            if (tvSolutionExplorer.Nodes.Count > 0)
+            {
+                SetUncheckCheckBox(tvSolutionExplorer.Nodes[0]);
+                SetCheckNode(tvSolutionExplorer.Nodes[0]);
+            }
 
             EventHandler handler = new EventHandler(this.ConfigurationManager_Refresh);
-            // A static event: this panel stays subscribed until the handler is removed.
+            // A static event: this panel stays subscribed until Dispose removes the handler.
             ConfigurationManager.Refresh += handler;
         }
         protected override void Dispose(bool disposing)
@@ -139,6 +143,7 @@ namespace LatticeFramework.WindowsUI
             {
                 components.Dispose();
             }
+            ConfigurationManager.Refresh -= this.ConfigurationManager_Refresh;
             base.Dispose(disposing);
         }
 
@@ -292,7 +297,7 @@ namespace LatticeFramework.WindowsUI
 
         /// <summary>
         /// Replaces a folder node with a fresh scan of its directory; the root rebuilds the whole
-        /// tree. A deleted folder leaves solutionNode null.
+        /// tree. A folder deleted on disk just disappears.
         /// </summary>
         private void ReloadTree(TreeNode treeNode)
         {
@@ -315,6 +320,8 @@ namespace LatticeFramework.WindowsUI
                 solutionNode.Expand();
                 PopulateTreeView(solutionNode, dinfo);
             }
+            if (solutionNode == null)
+                return;
             tvSolutionExplorer.BeginUpdate();
             parent.Nodes.Add(solutionNode);
             tvSolutionExplorer.EndUpdate();
@@ -361,7 +368,8 @@ namespace LatticeFramework.WindowsUI
             }
             Cursor.Current = Cursors.WaitCursor;
             tvSolutionExplorer.BeginUpdate();
-            tvSolutionExplorer.Nodes.Add(solutionNode);
+            if (solutionNode != null)
+                tvSolutionExplorer.Nodes.Add(solutionNode);
             tvSolutionExplorer.EndUpdate();
             Cursor.Current = Cursors.Default;
         }
@@ -459,6 +467,11 @@ namespace LatticeFramework.WindowsUI
                     this.contextMenuStrip1.Items["btnActiveModel"].Visible = false;
                 }
             }
+            else
+            {
+                // Right-clicking empty space selects no node, and no command acts without one.
+                e.Cancel = true;
+            }
         }
 
         private void tvSolutionExplorer_MouseDown(object sender, MouseEventArgs e)
@@ -524,7 +537,7 @@ namespace LatticeFramework.WindowsUI
 
         /// <summary>
         /// Reloads each checked template by its key after configuration changes, keeping the
-        /// checked set while refreshing its content.
+        /// checked set, less any template removed, while refreshing its content.
         /// </summary>
         private void ConfigurationManager_Refresh(object sender, EventArgs e)
         {
@@ -534,6 +547,9 @@ namespace LatticeFramework.WindowsUI
             {
                 string path = templatePaths[i];
                 dictTemplates[path] = ConfigurationManager.Instance.LoadTemplate(path);
+                // A template removed from the configuration is no longer checked.
+                if (dictTemplates[path] == null)
+                    dictTemplates.Remove(path);
             }
         }
     }
