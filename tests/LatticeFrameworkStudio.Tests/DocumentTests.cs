@@ -16,11 +16,6 @@ namespace LatticeFrameworkStudio.Tests
             TestEnvironment.Command(form, name).PerformClick();
         }
 
-        private static TreeView ProductLine(MainForm form)
-        {
-            return TestEnvironment.Field<TreeView>(TestEnvironment.Field<SolutionExplorer>(form, "solutionExplorer"), "tvSolutionExplorer");
-        }
-
         [Fact]
         public void OpenEditSaveAndUndoADocument()
         {
@@ -66,7 +61,7 @@ namespace LatticeFrameworkStudio.Tests
                 using (MainForm form = new MainForm())
                 {
                     form.Show();
-                    TreeView tree = ProductLine(form);
+                    TreeView tree = TestEnvironment.ProductLine(form);
                     tree.SelectedNode = tree.Nodes[0].Nodes["Templates"].Nodes.Cast<TreeNode>().Single(n => n.Text == "Schema.xslt");
                     TemplateInfo template = (TemplateInfo)form.PropertiesWindow.PropertyGrid.SelectedObject;
                     Assert.Equal("schema", template.Tag);

@@ -16,8 +16,7 @@ namespace LatticeFrameworkStudio.Tests
                 using (MainForm form = new MainForm())
                 {
                     form.Show();
-                    TreeView tree = TestEnvironment.Field<TreeView>(
-                        TestEnvironment.Field<SolutionExplorer>(form, "solutionExplorer"), "tvSolutionExplorer");
+                    TreeView tree = TestEnvironment.ProductLine(form);
                     Assert.Equal("Product Line", tree.Nodes[0].Text);
                     Assert.NotNull(tree.Nodes[0].Nodes["Templates"]);
                     Assert.NotNull(tree.Nodes[0].Nodes["Models"]);
@@ -33,8 +32,7 @@ namespace LatticeFrameworkStudio.Tests
                     using (MainForm form = new MainForm())
                     {
                         form.Show();
-                        Assert.Empty(TestEnvironment.Field<TreeView>(
-                            TestEnvironment.Field<SolutionExplorer>(form, "solutionExplorer"), "tvSolutionExplorer").Nodes);
+                        Assert.Empty(TestEnvironment.ProductLine(form).Nodes);
                     }
                 }
                 finally

@@ -88,6 +88,14 @@ namespace LatticeFrameworkStudio.Tests
         }
 
         /// <summary>
+        /// The main window's Product Line tree.
+        /// </summary>
+        public static TreeView ProductLine(MainForm form)
+        {
+            return Field<TreeView>(Field<SolutionExplorer>(form, "solutionExplorer"), "tvSolutionExplorer");
+        }
+
+        /// <summary>
         /// A command of the main window's menus, by name.
         /// </summary>
         public static ToolStripItem Command(Form form, string name)
