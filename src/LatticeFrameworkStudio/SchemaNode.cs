@@ -289,10 +289,11 @@ namespace LatticeFrameworkStudio
         /// <returns></returns>
         public SchemaNode FindById(string id)
         {
-            SchemaNode metadata = this.Root.Id == id ? this.Root : null;
+            SchemaNode root = this.Root;
+            SchemaNode metadata = root.Id == id ? root : null;
 
             //find it in the tree first..
-            GetByID(id, this.Root, ref metadata);
+            GetByID(id, root, ref metadata);
             return metadata;
         }
 
