@@ -86,7 +86,7 @@ namespace LatticeFrameworkStudio
                         {
                             tableName = string.Format("{1}.{0}", table.Name, table.Attributes["tableschema"]);
                         }
-                        table.Children = provider.GenerateCollectiveColumnAttributes(tableName, this.schema.Name, this.OutputFolder).Children;
+                        table.Children = provider.GetEntitySchema(tableName, this.schema.Name, this.OutputFolder).Children;
                     }
                 }
 

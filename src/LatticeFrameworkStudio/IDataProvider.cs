@@ -6,13 +6,10 @@ namespace LatticeFrameworkStudio
         void Connect(string server, string user, string password, bool trust);
         SchemaNode GetSchema();
         /// <summary>
-        /// A table's columns and keys, read through the server key that GetSchema stored.
+        /// A table's columns and keys, read through the server key that GetSchema stored. Its
+        /// Children replace a table's placeholder "dummy" column list.
         /// </summary>
         SchemaNode GetEntitySchema(string table, string database, string key);
-        /// <summary>
-        /// Returns a node whose Children replace a table's placeholder "dummy" column list.
-        /// </summary>
-        SchemaNode GenerateCollectiveColumnAttributes(string p_TableName, string p_SchemaName, string p_NameSpace);
         DataSource DataSource { get; set; }
         MappingContext ConnectionInfo
         {

@@ -7,36 +7,24 @@ namespace LatticeFrameworkStudio
     /// Implements IDataProvider for every provider over two builders: the server tree, and one
     /// table's columns and keys. Connect fills the data source's connection string template; each
     /// server read is kept under its server node's Id, the key that the table builder is given.
-    /// The providers read the same values under the names below.
     /// </summary>
     internal abstract class MetadataProviderBase : IDataProvider
     {
         /// <summary>
         /// Node tags that ServerExplorer and TemplateGenerator test, and the container texts.
         /// </summary>
-        protected const string imageServer = "host";
-        protected const string imageFolder = "schemas";
-        protected const string imageDb = "schema";
-        protected const string imageTableFolder = "entities";
-        protected const string imageTable = "entity";
-        protected const string imageColumnFolder = "columns";
-        protected const string imageColumn = "column";
-        protected const string imageKeyFolder = "keys";
-        protected const string itemTable = "Tables";
-        protected const string itemColumns = "Columns";
-        protected const string itemKeys = "Keys";
-
-        protected const string m_sqlDataSourceImageIndex = imageServer;
-        protected const string m_sqlDatabasesImageIndex = imageFolder;
-        protected const string m_sqlDatabaseImageIndex = imageDb;
-        protected const string m_sqlTablesImageIndex = imageTableFolder;
-        protected const string m_sqlTableImageIndex = imageTable;
-        protected const string m_sqlColumnsImageIndex = imageColumnFolder;
-        protected const string m_sqlColumnImageIndex = imageColumn;
-        protected const string m_sqlKeysImageIndex = imageKeyFolder;
-        protected const string m_tableContainerText = itemTable;
-        protected const string m_columnContainerText = itemColumns;
-        protected const string m_keyContainerText = itemKeys;
+        protected const string ServerTag = "host";
+        protected const string DatabasesTag = "schemas";
+        protected const string DatabaseTag = "schema";
+        protected const string TablesTag = "entities";
+        protected const string TableTag = "entity";
+        protected const string ColumnsTag = "columns";
+        protected const string ColumnTag = "column";
+        protected const string KeysTag = "keys";
+        protected const string DatabasesText = "Databases";
+        protected const string TablesText = "Tables";
+        protected const string ColumnsText = "Columns";
+        protected const string KeysText = "Keys";
 
         /// <summary>
         /// Node depths, which double as image indexes.
@@ -49,6 +37,13 @@ namespace LatticeFrameworkStudio
             Column = 19
         }
 
+        /// <summary>
+        /// Depth doubles as a key marker. BuildTableTree compares a column's Depth with these
+        /// values to tell primary-key columns from foreign-key columns.
+        /// </summary>
+        protected const int PrimaryKeyDepth = 21;
+        protected const int ForeignKeyDepth = 22;
+
         private readonly Dictionary<string, string> connectionStrings = new Dictionary<string, string>();
         private string serverName;
         private string connectionString;
@@ -58,22 +53,12 @@ namespace LatticeFrameworkStudio
 
         public MappingContext ConnectionInfo { get; set; }
 
-        protected string itemDataBaseServer
-        {
-            get { return serverName; }
-        }
-
-        protected string m_name
+        protected string ServerName
         {
             get { return serverName; }
         }
 
         protected string ConnectionString
-        {
-            get { return connectionString; }
-        }
-
-        protected string m_connStr
         {
             get { return connectionString; }
         }
@@ -86,18 +71,7 @@ namespace LatticeFrameworkStudio
             get { return connectionStrings; }
         }
 
-        protected Dictionary<string, string> m_dbStructureNodeDictionary
-        {
-            get { return connectionStrings; }
-        }
-
         protected SchemaNode ServerTreeNode
-        {
-            get { return serverTreeNode; }
-            set { serverTreeNode = value; }
-        }
-
-        protected SchemaNode m_dbStructureNode
         {
             get { return serverTreeNode; }
             set { serverTreeNode = value; }
@@ -125,11 +99,6 @@ namespace LatticeFrameworkStudio
         public SchemaNode GetEntitySchema(string table, string database, string key)
         {
             return BuildTableTree(table, database, key);
-        }
-
-        public SchemaNode GenerateCollectiveColumnAttributes(string p_TableName, string p_SchemaName, string p_NameSpace)
-        {
-            return BuildTableTree(p_TableName, p_SchemaName, p_NameSpace);
         }
 
         /// <summary>

@@ -16,8 +16,6 @@ namespace LatticeFrameworkStudio
     {
         #region Constants and Fields
 
-        private string GetDataBasesCommandText = "Databases";
-
         private string GetDataBaseCommandString = "SHOW DATABASES";
 
         private string GetTableQueryString =
@@ -36,15 +34,15 @@ namespace LatticeFrameworkStudio
         {
             // Shows the server label with the data source name in angle brackets; Name keeps only
             // the plain label.
-            string strNodeText = itemDataBaseServer + " <" + DataSource.Name + ">";
+            string strNodeText = ServerName + " <" + DataSource.Name + ">";
 
-            ServerTreeNode = new SchemaNode(strNodeText, imageServer, 17)
+            ServerTreeNode = new SchemaNode(strNodeText, ServerTag, 17)
                                  {
-                                     Name = itemDataBaseServer,
+                                     Name = ServerName,
                                      Id = Guid.NewGuid().ToString()
                                  };
 
-            var node = new SchemaNode(GetDataBasesCommandText, imageFolder, 0);
+            var node = new SchemaNode(DatabasesText, DatabasesTag, 0);
 
             MySqlConnection myConnection = null;
             MySqlDataReader rdr = null;
@@ -62,7 +60,7 @@ namespace LatticeFrameworkStudio
                     // SHOW DATABASES returns one column named "Database"; the lookup here uses
                     // lower case.
                     var strDataBaseName = rdr["database"].ToString();
-                    var oDBNode = new SchemaNode(strDataBaseName, imageDb, 18)
+                    var oDBNode = new SchemaNode(strDataBaseName, DatabaseTag, 18)
                                       {
                                           Name = strDataBaseName,
                                           Id = Guid.NewGuid().ToString()
@@ -105,7 +103,7 @@ namespace LatticeFrameworkStudio
             // one.
             foreach (var dbNode in node.Children)
             {
-                tables = new SchemaNode(itemTable, imageTableFolder, 0);
+                tables = new SchemaNode(TablesText, TablesTag, 0);
                 // The schema name is passed as a parameter, not concatenated into the SQL, so
                 // names with quotes cannot break the query.
                 strTableCommandString = GetTableQueryString + "?tableSchema";
@@ -125,7 +123,7 @@ namespace LatticeFrameworkStudio
                     while (dataReader.Read())
                     {
                         var strTableName = dataReader["table_name"].ToString();
-                        var tableNode = new SchemaNode(strTableName, imageTable, 2)
+                        var tableNode = new SchemaNode(strTableName, TableTag, 2)
                                             {
                                                 Name = strTableName,
                                                 Id = Guid.NewGuid().ToString()
@@ -170,7 +168,7 @@ namespace LatticeFrameworkStudio
         /// </summary>
         internal override SchemaNode BuildTableTree(string strTable, string strDatabase, string strConnUUID)
         {
-            var root = new SchemaNode(strTable, imageTable, 2);
+            var root = new SchemaNode(strTable, TableTag, 2);
 
             var myResultNode = this.GetColumnsForTable(strTable, strDatabase, strConnUUID);
             root.Children.Add(myResultNode);
@@ -273,7 +271,7 @@ namespace LatticeFrameworkStudio
         private SchemaNode GetColumnsForTable(string table, string tableSchema, string strConnUUID)
         {
             Logger.Instance.WriteLine("MySQL::table: " + table, Logger.LogLevel.Info);
-            var columnsNode = new SchemaNode(itemColumns, imageColumnFolder, 0);
+            var columnsNode = new SchemaNode(ColumnsText, ColumnsTag, 0);
 
             // Get Field Name and Type
             var strGetColumn = "select column_name, is_nullable, data_type, character_maximum_length, " +
@@ -322,7 +320,7 @@ namespace LatticeFrameworkStudio
                         strTempName = strTempName + "(" + sqltype + ", " + null_flag + ")";
                     }
 
-                    var infoNode = new SchemaNode(strTempName, imageColumn, 19)
+                    var infoNode = new SchemaNode(strTempName, ColumnTag, 19)
                                        {
                                            Name = myTempRes["column_name"].ToString(),
                                            Id = Guid.NewGuid().ToString()
@@ -442,7 +440,7 @@ namespace LatticeFrameworkStudio
         /// </summary>
         private SchemaNode GetKeysForTable(string table, string tableSchema, string strConnUUID)
         {
-            var keysNode = new SchemaNode(itemKeys, imageKeyFolder, 0);
+            var keysNode = new SchemaNode(KeysText, KeysTag, 0);
 
             var strConstraintCommandString = "select CONSTRAINT_NAME,CONSTRAINT_TYPE from INFORMATION_SCHEMA.TABLE_CONSTRAINTS " +
                                              "where constraint_schema = ?tableSchema and table_name = ?tableName " +

@@ -16,15 +16,6 @@ namespace LatticeFrameworkStudio
     internal class SqlServerProvider : MetadataProviderBase, IDataProvider
     {
         /// <summary>
-        /// Depth doubles as a key marker. BuildTableTree compares a column's Depth with these
-        /// values to tell primary-key columns from foreign-key columns.
-        /// </summary>
-        private const int m_primaryKeyDepth = 21;
-        private const int m_foreignKeyDepth = 22;
-
-        private const string m_dbContainerName = "Databases";
-
-        /// <summary>
         /// Types whose length is shown in the column text and kept in the "length" attribute
         /// (SQL Server and Oracle names; Oracle reports them in upper case).
         /// </summary>
@@ -142,16 +133,16 @@ namespace LatticeFrameworkStudio
 
         internal override SchemaNode BuildSchemaTree()
         {
-            string nodeText = m_name + " (" + DataSource.Name + ")";
-            m_dbStructureNode = new SchemaNode(nodeText, m_sqlDataSourceImageIndex, (int)eDbTreeNode.DataSource);
-            m_dbStructureNode.Name = m_name;
-            m_dbStructureNode.Id = Guid.NewGuid().ToString();
-            SchemaNode dbContainer = new SchemaNode(m_dbContainerName, m_sqlDatabasesImageIndex, 0);
+            string nodeText = ServerName + " (" + DataSource.Name + ")";
+            ServerTreeNode = new SchemaNode(nodeText, ServerTag, (int)eDbTreeNode.DataSource);
+            ServerTreeNode.Name = ServerName;
+            ServerTreeNode.Id = Guid.NewGuid().ToString();
+            SchemaNode dbContainer = new SchemaNode(DatabasesText, DatabasesTag, 0);
 
-            Exception failure = ReadRows(m_connStr, DatabasesQuery, "buildSchemaTree", null, null, null, row =>
+            Exception failure = ReadRows(ConnectionString, DatabasesQuery, "buildSchemaTree", null, null, null, row =>
             {
                 string databaseName = row[0].ToString();
-                SchemaNode dbNode = new SchemaNode(databaseName, m_sqlDatabaseImageIndex, (int)eDbTreeNode.Database);
+                SchemaNode dbNode = new SchemaNode(databaseName, DatabaseTag, (int)eDbTreeNode.Database);
                 dbNode.Name = databaseName;
                 dbNode.Id = Guid.NewGuid().ToString();
                 dbContainer.Children.Add(dbNode);
@@ -161,17 +152,17 @@ namespace LatticeFrameworkStudio
             // be read; otherwise the node carries the failure message instead of an empty tree.
             if (failure == null)
             {
-                m_dbStructureNodeDictionary.Add(m_dbStructureNode.Id, m_connStr);
+                ConnectionStrings.Add(ServerTreeNode.Id, ConnectionString);
             }
             else
             {
-                m_dbStructureNode.Alias = failure.Message;
+                ServerTreeNode.Alias = failure.Message;
             }
 
             foreach (SchemaNode dbNode in dbContainer.Children)
             {
-                SchemaNode tableContainer = new SchemaNode(m_tableContainerText, m_sqlTablesImageIndex, 0);
-                string dbConnStr = DatabaseConnectionString(m_connStr, dbNode.Name);
+                SchemaNode tableContainer = new SchemaNode(TablesText, TablesTag, 0);
+                string dbConnStr = DatabaseConnectionString(ConnectionString, dbNode.Name);
 
                 ReadRows(dbConnStr, TablesQuery, "buildSchemaTree", dbNode.Name, null, null, row =>
                 {
@@ -179,7 +170,7 @@ namespace LatticeFrameworkStudio
                     string schemaName = row["TABLE_SCHEMA"].ToString();
 
                     // The text "owner.table" is what BuildTableTree is handed back and splits.
-                    SchemaNode tableNode = new SchemaNode(schemaName + "." + tableName, m_sqlTableImageIndex, (int)eDbTreeNode.Table);
+                    SchemaNode tableNode = new SchemaNode(schemaName + "." + tableName, TableTag, (int)eDbTreeNode.Table);
                     tableNode.Name = tableName;
                     tableNode.Id = Guid.NewGuid().ToString();
                     tableNode.Attributes.Add("tableschema", schemaName);
@@ -192,8 +183,8 @@ namespace LatticeFrameworkStudio
                 dbNode.Children.Add(tableContainer);
             }
 
-            m_dbStructureNode.Children.Add(dbContainer);
-            return m_dbStructureNode;
+            ServerTreeNode.Children.Add(dbContainer);
+            return ServerTreeNode;
         }
 
         /// <summary>
@@ -202,13 +193,13 @@ namespace LatticeFrameworkStudio
         /// </summary>
         internal override SchemaNode BuildTableTree(string strTable, string strDatabase, string strConnUUID)
         {
-            SchemaNode treeRoot = new SchemaNode(strTable, m_sqlTableImageIndex, (int)eDbTreeNode.Table);
+            SchemaNode treeRoot = new SchemaNode(strTable, TableTag, (int)eDbTreeNode.Table);
 
             string serverConnStr;
-            if (strConnUUID == null || !m_dbStructureNodeDictionary.TryGetValue(strConnUUID, out serverConnStr))
+            if (strConnUUID == null || !ConnectionStrings.TryGetValue(strConnUUID, out serverConnStr))
             {
                 Logger.Instance.Write("error: buildTableTree: no server was read under key " + strConnUUID, Logger.LogLevel.Error);
-                treeRoot.Children.Add(new SchemaNode(m_columnContainerText, m_sqlColumnsImageIndex, 0));
+                treeRoot.Children.Add(new SchemaNode(ColumnsText, ColumnsTag, 0));
                 return treeRoot;
             }
             string dbConnStr = DatabaseConnectionString(serverConnStr, strDatabase);
@@ -239,16 +230,16 @@ namespace LatticeFrameworkStudio
                             {
                                 // Primary keys are listed before foreign keys, so a column is
                                 // already marked as primary key when its foreign key is seen.
-                                sColumn.Depth = m_primaryKeyDepth;
+                                sColumn.Depth = PrimaryKeyDepth;
                                 sColumn.Attributes.Add("pkey", "true");
                             }
                             if (sValue.Qualifier == "fk")
                             {
                                 // A foreign-key column outside the primary key becomes a lookup
                                 // on the parent table (1:n); one inside it keeps its field (1:1).
-                                if (sColumn.Depth != m_primaryKeyDepth)
+                                if (sColumn.Depth != PrimaryKeyDepth)
                                 {
-                                    sColumn.Depth = m_foreignKeyDepth;
+                                    sColumn.Depth = ForeignKeyDepth;
                                     sValue.Attributes.Add("type", "1:n");
                                     sColumn.Children[0].Attributes["type"] = "ComboBox";
                                     sColumn.Children[0].Attributes["store"] = sValue.Attributes["parent"];
@@ -292,7 +283,7 @@ namespace LatticeFrameworkStudio
         private SchemaNode GetColumnsForTable(string dbConnStr, string schemaName, string tableName)
         {
             Logger.Instance.Write(DataSource.Name + "::table: " + schemaName + "." + tableName, Logger.LogLevel.Debug);
-            SchemaNode columnContainer = new SchemaNode(m_columnContainerText, m_sqlColumnsImageIndex, 0);
+            SchemaNode columnContainer = new SchemaNode(ColumnsText, ColumnsTag, 0);
 
             ReadRows(dbConnStr, ColumnsQuery, "getColumnsForTable", schemaName, tableName, null, row =>
             {
@@ -308,7 +299,7 @@ namespace LatticeFrameworkStudio
                     ? name + "(" + sqlType + "(" + (length == "-1" ? "max" : length) + "), " + nullText + ")"
                     : name + "(" + sqlType + ", " + nullText + ")";
 
-                SchemaNode column = new SchemaNode(columnText, m_sqlColumnImageIndex, (int)eDbTreeNode.Column);
+                SchemaNode column = new SchemaNode(columnText, ColumnTag, (int)eDbTreeNode.Column);
                 column.Name = name;
                 column.Id = Guid.NewGuid().ToString();
                 if (SqlTypeMap.SqlType2LSType.ContainsKey(sqlType))
@@ -380,7 +371,7 @@ namespace LatticeFrameworkStudio
         /// </summary>
         private SchemaNode GetKeysForTable(string dbConnStr, string schemaName, string tableName)
         {
-            SchemaNode keyContainer = new SchemaNode(m_keyContainerText, m_sqlKeysImageIndex, 0);
+            SchemaNode keyContainer = new SchemaNode(KeysText, KeysTag, 0);
 
             ReadRows(dbConnStr, ConstraintsQuery, "getKeysForTable", schemaName, tableName, null, row =>
             {
@@ -399,7 +390,7 @@ namespace LatticeFrameworkStudio
                 {
                     constraint.Tag = "pkey";
                     constraint.Qualifier = "pk";
-                    constraint.Depth = m_primaryKeyDepth;
+                    constraint.Depth = PrimaryKeyDepth;
                     ReadRows(dbConnStr, PrimaryKeyColumnsQuery, "getKeysForTable", schemaName, tableName, constraint.Name, row =>
                     {
                         string columnName = row["COLUMN_NAME"].ToString();
@@ -414,7 +405,7 @@ namespace LatticeFrameworkStudio
                 {
                     constraint.Tag = "fkey";
                     constraint.Qualifier = "fk";
-                    constraint.Depth = m_foreignKeyDepth;
+                    constraint.Depth = ForeignKeyDepth;
                     ReadRows(dbConnStr, ForeignKeyColumnsQuery, "getKeysForTable", schemaName, tableName, constraint.Name, row =>
                     {
                         string columnName = row["FK_COLUMN"].ToString();

@@ -169,7 +169,7 @@ namespace LatticeFrameworkStudio
                             // others get the bare name. A missing tableschema attribute throws.
                             tableName_internal = string.Format("{1}.{0}",gMeta.Name,gMeta.Attributes["tableschema"].ToString());
                         }
-                        SchemaNode i_genSchema = i_datasource.GenerateCollectiveColumnAttributes
+                        SchemaNode i_genSchema = i_datasource.GetEntitySchema
                         (tableName_internal, schemaName, parentNameSpace);
 
                         gMeta.Children = i_genSchema.Children;
@@ -280,7 +280,7 @@ namespace LatticeFrameworkStudio
                         {
                             tableName_internal = string.Format("{1}.{0}", gMeta.Name, gMeta.Attributes["tableschema"].ToString());
                         }
-                        SchemaNode i_genSchema = i_datasource.GenerateCollectiveColumnAttributes
+                        SchemaNode i_genSchema = i_datasource.GetEntitySchema
                             (tableName_internal, schemaName, parentNameSpace);
                         gMeta.Children = i_genSchema.Children;
                     }
