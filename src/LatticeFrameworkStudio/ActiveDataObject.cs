@@ -29,13 +29,10 @@ namespace LatticeFrameworkStudio
         /// </summary>
         public string DataSource;
 
-        /// <summary>
-        /// The Server of the Data Source.
-        /// </summary>
-        public string server;
+        private string server;
 
         /// <summary>
-        /// Property wrapper around the public server field; both read and write the same value.
+        /// The Server of the Data Source.
         /// </summary>
         public string Server
         {

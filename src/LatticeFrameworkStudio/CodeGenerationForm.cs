@@ -23,7 +23,7 @@ namespace LatticeFrameworkStudio
         /// <summary>
         /// The server key that loads a table's columns on demand.
         /// </summary>
-        public string OutputFolder;
+        public string ServerKey;
 
         public CodeGenerationForm(SchemaNode schema, IList<TemplateInfo> templates)
         {
@@ -86,7 +86,7 @@ namespace LatticeFrameworkStudio
         {
             TemplateGenerator generator = new TemplateGenerator();
             generator.Worker = this.worker;
-            generator.SchemaName = this.OutputFolder;
+            generator.ServerKey = this.ServerKey;
             generator.Generate(this.schema, this.templates);
             e.Cancel = this.worker.CancellationPending;
         }

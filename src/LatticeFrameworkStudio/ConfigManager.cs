@@ -47,7 +47,7 @@ namespace LatticeFrameworkStudio
 
         private Dictionary<string, MappingContext> entityMaps;
         private Dictionary<string, DataSource> dataSources;
-        private Dictionary<string, XmlNode> contextHenus;
+        private Dictionary<string, XmlNode> contextMenus;
         private Dictionary<string, TemplateInfo> templateInfos;
         private List<ActiveDataObject> serverCollections;
         private GlobalSetting _GlobalSetting;
@@ -116,7 +116,7 @@ namespace LatticeFrameworkStudio
         /// <returns>XmlNode</returns>
         public XmlNode GetContextMenu(string contextMenuName)
         {
-            return contextHenus[contextMenuName];
+            return contextMenus[contextMenuName];
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace LatticeFrameworkStudio
                 foreach (XmlNode node in childNodeList)
                 {
                     string strName = node["name"].InnerText;
-                    if (strName == ado.server)
+                    if (strName == ado.Server)
                     {
                         isHas = true;
                         orinNode = node;
@@ -506,13 +506,13 @@ namespace LatticeFrameworkStudio
                 }
 
                 XmlNodeList contextMenuNodeList = xmlDoc.SelectNodes("config//contextmenus//contextmenu");
-                if (contextHenus == null)
-                    contextHenus = new Dictionary<string, XmlNode>();
-                contextHenus.Clear();
+                if (contextMenus == null)
+                    contextMenus = new Dictionary<string, XmlNode>();
+                contextMenus.Clear();
                 foreach (XmlElement xmlElement in contextMenuNodeList)
                 {
                     string name = xmlElement.GetAttribute("name").ToString();
-                    contextHenus.Add(name, xmlElement);
+                    contextMenus.Add(name, xmlElement);
                 }
 
                 //GlobalSetting 全局设置

@@ -32,11 +32,11 @@ namespace LatticeFrameworkStudio
 
         public IDataProvider Create(string p_instanceName)
         {
-            return F_Create(p_instanceName);
+            return CreateProvider(p_instanceName);
         }
 
 
-        private IDataProvider F_Create(string p_instanceName)
+        private IDataProvider CreateProvider(string p_instanceName)
         {
             IDataProvider datasource = null;
             

@@ -20,7 +20,7 @@ namespace LatticeFrameworkStudio
         /// <summary>
         /// The server key that loads a table's columns on demand.
         /// </summary>
-        public string OutputFolder;
+        public string ServerKey;
 
         public ExportDialog(SchemaNode schema)
         {
@@ -86,7 +86,7 @@ namespace LatticeFrameworkStudio
                         {
                             tableName = string.Format("{1}.{0}", table.Name, table.Attributes["tableschema"]);
                         }
-                        table.Children = provider.GetEntitySchema(tableName, this.schema.Name, this.OutputFolder).Children;
+                        table.Children = provider.GetEntitySchema(tableName, this.schema.Name, this.ServerKey).Children;
                     }
                 }
 

@@ -27,7 +27,7 @@ namespace LatticeFrameworkStudio
         /// <summary>
         /// Handler with index and value
         /// </summary>
-        public delegate void IndexedEventHandler(int p0, object value);
+        public delegate void IndexedEventHandler(int index, object value);
 
         /// <summary>
         /// Clearing Event

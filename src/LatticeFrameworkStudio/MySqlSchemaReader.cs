@@ -170,39 +170,39 @@ namespace LatticeFrameworkStudio
         {
             var root = new SchemaNode(strTable, TableTag, 2);
 
-            var myResultNode = this.GetColumnsForTable(strTable, strDatabase, strConnUUID);
-            root.Children.Add(myResultNode);
+            var columnsNode = this.GetColumnsForTable(strTable, strDatabase, strConnUUID);
+            root.Children.Add(columnsNode);
 
-            var myTempFk = this.GetKeysForTable(strTable, strDatabase, strConnUUID);
+            var keysNode = this.GetKeysForTable(strTable, strDatabase, strConnUUID);
 
-            if (myTempFk.Children.Count > 0)
+            if (keysNode.Children.Count > 0)
             {
                 // PK & FK
-                string strTemp;
+                string columnName;
                 // This loop runs over every column, every constraint and every key column, so the
                 // cost is columns × key columns.
-                foreach (var r in myResultNode.Children)
+                foreach (var column in columnsNode.Children)
                 {
-                    strTemp = r.Name;
-                    foreach (var h in myTempFk.Children)
+                    columnName = column.Name;
+                    foreach (var constraintNode in keysNode.Children)
                     {
-                        foreach (var hTabNode in h.Children)
+                        foreach (var keyColumn in constraintNode.Children)
                         {
-                            if (strTemp == hTabNode.Name)
+                            if (columnName == keyColumn.Name)
                             {
                                 // Depth 21 marks a primary-key column and 22 a foreign-key column.
                                 // These are the same values set on the constraint nodes in
                                 // GetKeysForTable.
-                                if (hTabNode.Qualifier == "pk")
+                                if (keyColumn.Qualifier == "pk")
                                 {
-                                    r.Depth = 21;
+                                    column.Depth = 21;
                                     // Attributes.Add is used here. A column in two primary-key
                                     // rows would be added twice, and whether that throws depends
                                     // on the Attributes type.
-                                    r.Attributes.Add("pkey", "true");
+                                    column.Attributes.Add("pkey", "true");
                                 }
 
-                                if (hTabNode.Qualifier == "fk")
+                                if (keyColumn.Qualifier == "fk")
                                 {
                                     // The constraint query sorts by type descending, so PRIMARY
                                     // KEY comes before FOREIGN KEY. A column is therefore already
@@ -210,42 +210,42 @@ namespace LatticeFrameworkStudio
                                     // recorded as 1:1. A column that is only a foreign key is
                                     // recorded as 1:n and its form field becomes a ComboBox bound
                                     // to the parent table.
-                                    if (r.Depth != 21)
+                                    if (column.Depth != 21)
                                     {
-                                        r.Depth = 22;
-                                        hTabNode.Attributes.Add("type", "1:n");
+                                        column.Depth = 22;
+                                        keyColumn.Attributes.Add("type", "1:n");
                                         // Children[0] is the "ui" field node that
                                         // GetColumnsForTable always adds as the only child of each
                                         // column.
-                                        r.Children[0].Attributes["type"] = "ComboBox";
-                                        r.Children[0].Attributes["store"] = hTabNode.Attributes["parent"];
-                                        r.Children[0].Attributes["valuefield"] = hTabNode.Name;
-                                        r.Children[0].Text = "ui:ComboBox";
+                                        column.Children[0].Attributes["type"] = "ComboBox";
+                                        column.Children[0].Attributes["store"] = keyColumn.Attributes["parent"];
+                                        column.Children[0].Attributes["valuefield"] = keyColumn.Name;
+                                        column.Children[0].Text = "ui:ComboBox";
                                     }
                                     else
                                     {
-                                        hTabNode.Attributes.Add("type", "1:1");
+                                        keyColumn.Attributes.Add("type", "1:1");
                                     }
 
                                     // Checks for an existing flag so that a column in several
                                     // foreign keys is not added twice.
-                                    if (r.Attributes["fkey"] != "true")
+                                    if (column.Attributes["fkey"] != "true")
                                     {
-                                        r.Attributes.Add("fkey", "true");
+                                        column.Attributes.Add("fkey", "true");
                                     }
                                 }
 
                                 // Key columns take the sqltype, and for char/varchar the length,
                                 // from the column list only when the key query did not already
                                 // supply them.
-                                if (hTabNode.Attributes["sqltype"] == null)
+                                if (keyColumn.Attributes["sqltype"] == null)
                                 {
-                                    var type = r.Attributes["sqltype"];
-                                    hTabNode.Attributes.Add("sqltype", type);
+                                    var type = column.Attributes["sqltype"];
+                                    keyColumn.Attributes.Add("sqltype", type);
                                     if (type == "varchar" || type == "char")
                                     {
-                                        var length = r.Attributes["length"];
-                                        hTabNode.Attributes.Add("length", length);
+                                        var length = column.Attributes["length"];
+                                        keyColumn.Attributes.Add("length", length);
                                     }
                                 }
                             }
@@ -253,7 +253,7 @@ namespace LatticeFrameworkStudio
                     }
                 }
 
-                root.Children.Add(myTempFk);
+                root.Children.Add(keysNode);
             }
 
             return root;

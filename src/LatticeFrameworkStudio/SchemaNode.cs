@@ -30,7 +30,7 @@ namespace LatticeFrameworkStudio
         private string _dataSource;
         private bool _isInclude = true;
         private bool _isEnabled = true;
-        private SchemaNode _root;
+        private SchemaNode _parent;
         private NameValueCollection _attributes;
         private XmlWriter _xmlWriter;
         private IList<SchemaNode> _children = new List<SchemaNode>();
@@ -59,8 +59,8 @@ namespace LatticeFrameworkStudio
 
         public SchemaNode Parent
         {
-            get { return this._root; }
-            set { this._root = value; }
+            get { return this._parent; }
+            set { this._parent = value; }
         }
         public IList<SchemaNode> Children
         {
@@ -148,9 +148,9 @@ namespace LatticeFrameworkStudio
         /// </summary>
         private void FindRoot(SchemaNode inMeta, ref SchemaNode outMeta)
         {
-            if (inMeta._root != null)
+            if (inMeta._parent != null)
             {
-                FindRoot(inMeta._root, ref outMeta);
+                FindRoot(inMeta._parent, ref outMeta);
                 return;
             }
             else
@@ -217,7 +217,7 @@ namespace LatticeFrameworkStudio
             schemaTo.DataSource = schemaFrom.DataSource;
             schemaTo.IsInclude = schemaFrom.IsInclude;
             schemaTo._attributes = new NameValueCollection(schemaFrom._attributes);
-            schemaTo._root = schemaFrom._root;
+            schemaTo._parent = schemaFrom._parent;
 
             SchemaNode metadata;
             foreach (SchemaNode d in schemaFrom.Children)
@@ -226,8 +226,8 @@ namespace LatticeFrameworkStudio
                 schemaTo.Children.Add(metadata);
 
                 CopyToDepth(d, metadata);
-                if (d._root == schemaFrom)
-                    metadata._root = schemaTo;
+                if (d._parent == schemaFrom)
+                    metadata._parent = schemaTo;
             }
         }
 
@@ -274,7 +274,7 @@ namespace LatticeFrameworkStudio
         {
             SchemaNode metadata = new SchemaNode(this.Text);
             // The lock is static, so work on all SchemaNode trees runs one at a time.
-            lock (m_Obj)
+            lock (m_Lock)
             {
                 //deep copy
                 CopyToDepth(this, metadata);
@@ -314,7 +314,7 @@ namespace LatticeFrameworkStudio
             // at once would share it.
             _xmlWriter = XmlWriter.Create(sb, writerSettings);
 
-            lock (m_Obj)
+            lock (m_Lock)
             {
                 GetXmlTree(sb, this);
             }
@@ -329,7 +329,7 @@ namespace LatticeFrameworkStudio
                 return null;
 
             SchemaNode schema = new SchemaNode();
-            lock (m_Obj)
+            lock (m_Lock)
             {
                 ConstructTree(ref schema, rootNode);
             }
@@ -339,7 +339,7 @@ namespace LatticeFrameworkStudio
 
         #region =====[ Private object used for locks ]======================================
 
-        private static object m_Obj = new object();
+        private static object m_Lock = new object();
 
         #endregion
     }

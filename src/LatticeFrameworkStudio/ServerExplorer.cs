@@ -343,12 +343,12 @@ namespace LatticeFrameworkStudio
         {
             if (templates.Count > 0)
             {
-                CodeGenerationForm ss = new CodeGenerationForm(schema, templates);
+                CodeGenerationForm generationForm = new CodeGenerationForm(schema, templates);
 
-                ss.OutputFolder = key;
+                generationForm.ServerKey = key;
 
-                ss.ShowDialog();
-                ss.Dispose();
+                generationForm.ShowDialog();
+                generationForm.Dispose();
             }
             else
             {
@@ -381,10 +381,10 @@ namespace LatticeFrameworkStudio
             SchemaNode metadata = this.hostMetadata[hostKey];
             // The selected node's Name is the SchemaNode Id. The found subtree gets the host's
             // DataSource so the generator receives it with the schema.
-            SchemaNode cln = metadata.FindById(selectedNode.Name);
-            cln.DataSource = metadata.DataSource;
+            SchemaNode schema = metadata.FindById(selectedNode.Name);
+            schema.DataSource = metadata.DataSource;
 
-            this.ShowGenerator(cln, templates, metadata.Id);
+            this.ShowGenerator(schema, templates, metadata.Id);
         }
 
         /// <summary>
@@ -447,20 +447,20 @@ namespace LatticeFrameworkStudio
 
         private void btnExportSchemaMetadata_Click(object sender, EventArgs e)
         {
-            TreeNode n1 = this.tvServerExplorer.SelectedNode;
+            TreeNode selectedNode = this.tvServerExplorer.SelectedNode;
 
-            TreeNode hostNode = this.FindRootNode(n1);
+            TreeNode hostNode = this.FindRootNode(selectedNode);
 
-            // Same lookup as generate. The export dialog's output folder is the host metadata Id.
+            // Same lookup as generate. The export dialog's server key is the host metadata Id.
             SchemaNode metadata = this.hostMetadata[hostNode.Name];
-            SchemaNode cln = metadata.FindById(n1.Name);
-            cln.DataSource = metadata.DataSource;
+            SchemaNode schema = metadata.FindById(selectedNode.Name);
+            schema.DataSource = metadata.DataSource;
 
-            ExportDialog expore = new ExportDialog(cln);
-            expore.OutputFolder = metadata.Id;
+            ExportDialog exportDialog = new ExportDialog(schema);
+            exportDialog.ServerKey = metadata.Id;
 
-            expore.ShowDialog();
-            expore.Dispose();
+            exportDialog.ShowDialog();
+            exportDialog.Dispose();
         }
     }
 }

@@ -17,13 +17,13 @@ namespace LatticeFrameworkStudio
     internal class SolutionExplorer : DockContent
     {
         /// <summary>
-        /// Win32 tree-view constants for HideCheckBox. 61440 is 0xF000, the state-image bits, and
-        /// 4415 is TreeViewMessageBase 4352 + 63, the Unicode set-item message.
+        /// Win32 tree-view constants for HideCheckBox: the state-image bits of an item's state, and
+        /// the Unicode set-item message.
         /// </summary>
-        public const int ItemMaskState = 8;
-        public const int StateImageMask = 61440;
-        public const int TreeViewMessageBase = 4352;
-        public const int SetItemMessage = 4415;
+        public const int TVIF_STATE = 0x0008;
+        public const int TVIS_STATEIMAGEMASK = 0xF000;
+        public const int TV_FIRST = 0x1100;
+        public const int TVM_SETITEM = TV_FIRST + 63;
 
         public TreeNode ActiveModelNode = null;
         private IList<TemplateInfo> templates = new List<TemplateInfo>();
@@ -62,35 +62,35 @@ namespace LatticeFrameworkStudio
         /// Layout of the native tree-view item structure sent with the set-item message. The field
         /// order must not change, since it is marshalled by position.
         /// </summary>
-        public struct TreeViewItem
+        public struct TVITEM
         {
-            public int Mask;
-            public IntPtr Handle;
-            public int State;
-            public int StateMask;
+            public int mask;
+            public IntPtr hItem;
+            public int state;
+            public int stateMask;
             [MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPTStr)]
-            public string Text;
-            public int TextMax;
-            public int ImageIndex;
-            public int SelectedImageIndex;
-            public int ChildCount;
-            public IntPtr Param;
+            public string lpszText;
+            public int cchTextMax;
+            public int iImage;
+            public int iSelectedImage;
+            public int cChildren;
+            public IntPtr lParam;
         }
 
         [DllImport("user32.dll")] static extern IntPtr SendMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
 
         /// <summary>
-        /// Clearing the state-image bits to 0 removes the checkbox image for this one item. Text
-        /// stays null and Mask covers only state, so label and icons are untouched. The setting
-        /// lives on the native item, so it is lost whenever nodes are rebuilt.
+        /// Clearing the state-image bits to 0 removes the checkbox image for this one item.
+        /// lpszText stays null and mask covers only state, so label and icons are untouched. The
+        /// setting lives on the native item, so it is lost whenever nodes are rebuilt.
         /// </summary>
         private void HideCheckBox(TreeNode tn)
         {
-            TreeViewItem tvItem = new TreeViewItem();
-            tvItem.Handle = tn.Handle;
-            tvItem.Mask = ItemMaskState;    // TVIF_STATE
-            tvItem.StateMask = StateImageMask; //TVIS_STATEIMAGEMASK             
-            tvItem.State = 0;
+            TVITEM tvItem = new TVITEM();
+            tvItem.hItem = tn.Handle;
+            tvItem.mask = TVIF_STATE;
+            tvItem.stateMask = TVIS_STATEIMAGEMASK;
+            tvItem.state = 0;
 
             // The structure is copied into unmanaged memory for SendMessage, and the finally block
             // frees it even if the call throws.
@@ -98,7 +98,7 @@ namespace LatticeFrameworkStudio
             try
             {
                 Marshal.StructureToPtr(tvItem, lParam, false);
-                SendMessage(this.tvSolutionExplorer.Handle, (uint)SetItemMessage, IntPtr.Zero, lParam);
+                SendMessage(this.tvSolutionExplorer.Handle, (uint)TVM_SETITEM, IntPtr.Zero, lParam);
             }
             finally
             {
@@ -193,14 +193,14 @@ namespace LatticeFrameworkStudio
         /// </summary>
         public void RaiseTemplateSelected(TemplateInfo t)
         {
-            EventHandler NodeChanged = this.TemplateSelected;
+            EventHandler handler = this.TemplateSelected;
 
-            if (NodeChanged != null)
+            if (handler != null)
             {
                 TemplateChangedEventArgs em = new TemplateChangedEventArgs();
 
                 em.Template = t;
-                NodeChanged(this, em);
+                handler(this, em);
             }
 
         }

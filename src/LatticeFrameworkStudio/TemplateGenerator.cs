@@ -18,11 +18,11 @@ namespace LatticeFrameworkStudio
 
         public BackgroundWorker Worker;
 
-        public string SchemaName
+        public string ServerKey
         {
-            // Write-only; the value is passed as the namespace argument when column details are
-            // fetched on demand.
-            set { parentNameSpace = value; }
+            // Write-only; the server key that a table's column details are fetched through on
+            // demand.
+            set { serverKey = value; }
         }
 
         #endregion
@@ -170,7 +170,7 @@ namespace LatticeFrameworkStudio
                             tableName_internal = string.Format("{1}.{0}",gMeta.Name,gMeta.Attributes["tableschema"].ToString());
                         }
                         SchemaNode i_genSchema = i_datasource.GetEntitySchema
-                        (tableName_internal, schemaName, parentNameSpace);
+                        (tableName_internal, schemaName, serverKey);
 
                         gMeta.Children = i_genSchema.Children;
                     }
@@ -281,7 +281,7 @@ namespace LatticeFrameworkStudio
                             tableName_internal = string.Format("{1}.{0}", gMeta.Name, gMeta.Attributes["tableschema"].ToString());
                         }
                         SchemaNode i_genSchema = i_datasource.GetEntitySchema
-                            (tableName_internal, schemaName, parentNameSpace);
+                            (tableName_internal, schemaName, serverKey);
                         gMeta.Children = i_genSchema.Children;
                     }
 
@@ -299,7 +299,7 @@ namespace LatticeFrameworkStudio
                     // File name steps: spaces removed, then made singular, then case applied; for
                     // example "Order Items" becomes "OrderItem".
                     tableName = tableName.Replace(" ", "");
-                    tableName = DereferenceTable(tableName);
+                    tableName = Singularize(tableName);
 
                     string[] delimiter = new string[] {"=>"};
                     // OutPutFileName may be "pattern=>%lowercase%" or "pattern=>%uppercase%"; the
@@ -383,7 +383,7 @@ namespace LatticeFrameworkStudio
         /// Simple English singular: "ies" becomes "y", a trailing "s" is dropped. Names shorter
         /// than three characters make Substring throw.
         /// </summary>
-        private string DereferenceTable(string tableName)
+        private string Singularize(string tableName)
         {
             string lastThree = tableName.Substring(tableName.Length - 3, 3).ToLower();
             string lastOne = tableName.Substring(tableName.Length - 1, 1).ToLower();
@@ -410,7 +410,7 @@ namespace LatticeFrameworkStudio
         private string dataDirectory = AppDomain.CurrentDomain.BaseDirectory
             + @"\Product Line\Generated\";
 
-        private string parentNameSpace = string.Empty;
+        private string serverKey = string.Empty;
 
         #endregion
     }

@@ -40,7 +40,7 @@ namespace LatticeFrameworkStudio.Tests
         {
             using (CodeGenerationForm form = new CodeGenerationForm(schema, templates))
             {
-                form.OutputFolder = key;
+                form.ServerKey = key;
                 form.Show();
                 TestEnvironment.PumpUntil(() => TestEnvironment.Field<Button>(form, "btnCancel").Text == "Close");
                 Assert.Equal("Generation finished.", TestEnvironment.Field<Label>(form, "lblStatus").Text);
@@ -104,7 +104,7 @@ namespace LatticeFrameworkStudio.Tests
                 File.Delete(file);
                 using (ExportDialog dialog = new ExportDialog(database))
                 {
-                    dialog.OutputFolder = key;
+                    dialog.ServerKey = key;
                     dialog.Show();
                     Assert.Equal(Path.GetFullPath(file), Path.GetFullPath(TestEnvironment.Field<TextBox>(dialog, "txtFile").Text));
                     TestEnvironment.Field<Button>(dialog, "btnExport").PerformClick();

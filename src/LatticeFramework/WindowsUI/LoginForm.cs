@@ -537,14 +537,13 @@ namespace LatticeFramework.WindowsUI
             server.Password = txtPassword.Text;
             bool userNameInList = false;
             {
-                int i = 0; int len = 0;
                 User user;
                 // Only the first user whose name matches the typed text exactly, case included, is
                 // updated. Its password is kept only when Remember is checked and is cleared
                 // otherwise.
-                for (i = server.Users.Count, len = 0; len < i; len++)
+                for (int i = 0; i < server.Users.Count; i++)
                 {
-                    user = server.Users[len];
+                    user = server.Users[i];
                     if (user.UserName == cmUserList.Text)
                     {
                         userNameInList = true;
