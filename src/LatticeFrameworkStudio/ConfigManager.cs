@@ -448,7 +448,7 @@ namespace LatticeFrameworkStudio
         {
             foreach (XmlNode node in parentNode.ChildNodes)
             {
-                if (node.Attributes["text"].Value.ToString() == mode)
+                if (node.Attributes["text"].Value == mode)
                 {
                     refElement = node as XmlElement;
                     break;
@@ -487,13 +487,13 @@ namespace LatticeFrameworkStudio
                 foreach (XmlElement xmlElement in langeMapNodeList)
                 {
                     MappingContext languageMap = new MappingContext();
-                    string languageMapName = xmlElement.GetAttribute("name").ToString();
+                    string languageMapName = xmlElement.GetAttribute("name");
                     languageMap.Name = languageMapName;
                     XmlNodeList mapNodeList = xmlElement.ChildNodes;
                     foreach (XmlElement xmlNode in mapNodeList)
                     {
-                        string fromStr = xmlNode.GetAttribute("from").ToString();
-                        string toStr = xmlNode.GetAttribute("to").ToString();
+                        string fromStr = xmlNode.GetAttribute("from");
+                        string toStr = xmlNode.GetAttribute("to");
                         languageMap.ColumnTypeMap.Add(fromStr, toStr);
                         EntityMap map = new EntityMap();
                         map.From = fromStr;
@@ -511,7 +511,7 @@ namespace LatticeFrameworkStudio
                 contextMenus.Clear();
                 foreach (XmlElement xmlElement in contextMenuNodeList)
                 {
-                    string name = xmlElement.GetAttribute("name").ToString();
+                    string name = xmlElement.GetAttribute("name");
                     contextMenus.Add(name, xmlElement);
                 }
 
@@ -535,7 +535,7 @@ namespace LatticeFrameworkStudio
                 foreach (XmlElement xmlElement in templateNodeList)
                 {
                     TemplateInfo templateInfo = new TemplateInfo();
-                    string nameStr = xmlElement.GetAttribute("name").ToString();
+                    string nameStr = xmlElement.GetAttribute("name");
                     templateInfo.Name = nameStr;
                     foreach (XmlNode templateChildNode in xmlElement.ChildNodes)
                     {
@@ -546,13 +546,13 @@ namespace LatticeFrameworkStudio
                                 templateInfo.Path = pathStr;
                                 break;
                             case "include":
-                                templateInfo.IsInclude = (templateChildNode.InnerText.ToLower() == "true") ? true : false;
+                                templateInfo.IsInclude = templateChildNode.InnerText.ToLower() == "true";
                                 break;
                             case "tag":
                                 templateInfo.Tag = templateChildNode.InnerText;
                                 break;
                             case "isappend":
-                                templateInfo.IsAppend = (templateChildNode.InnerText.ToLower() == "true") ? true : false;
+                                templateInfo.IsAppend = templateChildNode.InnerText.ToLower() == "true";
                                 break;
                             case "extension":
                                 templateInfo.Extension = templateChildNode.InnerText;
@@ -583,7 +583,7 @@ namespace LatticeFrameworkStudio
                 foreach (XmlElement xmlElement in serverNodeList)
                 {
                     ActiveDataObject ado = new ActiveDataObject();
-                    ado.DataSource = xmlElement.GetAttribute("type").ToString();
+                    ado.DataSource = xmlElement.GetAttribute("type");
                     foreach (XmlNode xmlNode in xmlElement.ChildNodes)
                     {
                         switch (xmlNode.Name.ToLower())
@@ -602,9 +602,9 @@ namespace LatticeFrameworkStudio
                                 foreach (XmlElement xml in userNodeList)
                                 {
                                     User user = new User();
-                                    user.UserName = xml.GetAttribute("name").ToString();
-                                    user.Password = xml.GetAttribute("password").ToString();
-                                    user.Saved = bool.Parse(xml.GetAttribute("saved").ToString());
+                                    user.UserName = xml.GetAttribute("name");
+                                    user.Password = xml.GetAttribute("password");
+                                    user.Saved = bool.Parse(xml.GetAttribute("saved"));
                                     ado.Users.Add(user);
                                 }
                                 break;

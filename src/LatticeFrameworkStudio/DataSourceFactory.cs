@@ -38,11 +38,9 @@ namespace LatticeFrameworkStudio
 
         private IDataProvider CreateProvider(string p_instanceName)
         {
-            IDataProvider datasource = null;
-            
             // The cache key is the name as given, so "MySQL" and "mysql" get separate providers
             // even though the switch ignores case.
-            datasource = _htDataSource[p_instanceName] as IDataProvider;
+            IDataProvider datasource = _htDataSource[p_instanceName] as IDataProvider;
             if (datasource != null)
             {
                 return datasource;

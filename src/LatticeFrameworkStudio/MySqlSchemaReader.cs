@@ -36,7 +36,7 @@ namespace LatticeFrameworkStudio
             // the plain label.
             string strNodeText = ServerName + " <" + DataSource.Name + ">";
 
-            ServerTreeNode = new SchemaNode(strNodeText, ServerTag, 17)
+            ServerTreeNode = new SchemaNode(strNodeText, ServerTag, (int)eDbTreeNode.DataSource)
                                  {
                                      Name = ServerName,
                                      Id = Guid.NewGuid().ToString()
@@ -60,7 +60,7 @@ namespace LatticeFrameworkStudio
                     // SHOW DATABASES returns one column named "Database"; the lookup here uses
                     // lower case.
                     var strDataBaseName = rdr["database"].ToString();
-                    var oDBNode = new SchemaNode(strDataBaseName, DatabaseTag, 18)
+                    var oDBNode = new SchemaNode(strDataBaseName, DatabaseTag, (int)eDbTreeNode.Database)
                                       {
                                           Name = strDataBaseName,
                                           Id = Guid.NewGuid().ToString()
@@ -123,7 +123,7 @@ namespace LatticeFrameworkStudio
                     while (dataReader.Read())
                     {
                         var strTableName = dataReader["table_name"].ToString();
-                        var tableNode = new SchemaNode(strTableName, TableTag, 2)
+                        var tableNode = new SchemaNode(strTableName, TableTag, (int)eDbTreeNode.Table)
                                             {
                                                 Name = strTableName,
                                                 Id = Guid.NewGuid().ToString()
@@ -168,7 +168,7 @@ namespace LatticeFrameworkStudio
         /// </summary>
         internal override SchemaNode BuildTableTree(string strTable, string strDatabase, string strConnUUID)
         {
-            var root = new SchemaNode(strTable, TableTag, 2);
+            var root = new SchemaNode(strTable, TableTag, (int)eDbTreeNode.Table);
 
             var columnsNode = this.GetColumnsForTable(strTable, strDatabase, strConnUUID);
             root.Children.Add(columnsNode);
@@ -190,12 +190,11 @@ namespace LatticeFrameworkStudio
                         {
                             if (columnName == keyColumn.Name)
                             {
-                                // Depth 21 marks a primary-key column and 22 a foreign-key column.
-                                // These are the same values set on the constraint nodes in
-                                // GetKeysForTable.
+                                // PrimaryKeyDepth marks a primary-key column and ForeignKeyDepth a
+                                // foreign-key column, as on the constraint nodes in GetKeysForTable.
                                 if (keyColumn.Qualifier == "pk")
                                 {
-                                    column.Depth = 21;
+                                    column.Depth = PrimaryKeyDepth;
                                     // Attributes.Add is used here. A column in two primary-key
                                     // rows would be added twice, and whether that throws depends
                                     // on the Attributes type.
@@ -206,13 +205,13 @@ namespace LatticeFrameworkStudio
                                 {
                                     // The constraint query sorts by type descending, so PRIMARY
                                     // KEY comes before FOREIGN KEY. A column is therefore already
-                                    // marked 21 when its foreign key is seen, and the relation is
-                                    // recorded as 1:1. A column that is only a foreign key is
-                                    // recorded as 1:n and its form field becomes a ComboBox bound
-                                    // to the parent table.
-                                    if (column.Depth != 21)
+                                    // at PrimaryKeyDepth when its foreign key is seen, and the
+                                    // relation is recorded as 1:1. A column that is only a foreign
+                                    // key is recorded as 1:n and its form field becomes a ComboBox
+                                    // bound to the parent table.
+                                    if (column.Depth != PrimaryKeyDepth)
                                     {
-                                        column.Depth = 22;
+                                        column.Depth = ForeignKeyDepth;
                                         keyColumn.Attributes.Add("type", "1:n");
                                         // Children[0] is the "ui" field node that
                                         // GetColumnsForTable always adds as the only child of each
@@ -320,7 +319,7 @@ namespace LatticeFrameworkStudio
                         strTempName = strTempName + "(" + sqltype + ", " + null_flag + ")";
                     }
 
-                    var infoNode = new SchemaNode(strTempName, ColumnTag, 19)
+                    var infoNode = new SchemaNode(strTempName, ColumnTag, (int)eDbTreeNode.Column)
                                        {
                                            Name = myTempRes["column_name"].ToString(),
                                            Id = Guid.NewGuid().ToString()
@@ -501,7 +500,7 @@ namespace LatticeFrameworkStudio
                 {
                     constraintNode.Tag = "pkey";
                     constraintNode.Qualifier = "pk";
-                    constraintNode.Depth = 21;
+                    constraintNode.Depth = PrimaryKeyDepth;
 
                     // The join to COLUMNS matches on column name and also filters COLUMNS by the
                     // same table and schema, so each key column yields one row.
@@ -534,7 +533,7 @@ namespace LatticeFrameworkStudio
 
                         while (pkRes.Read())
                         {
-                            var infoNode = new SchemaNode(pkRes["COLUMN_NAME"].ToString(), "key", 19)
+                            var infoNode = new SchemaNode(pkRes["COLUMN_NAME"].ToString(), "key", (int)eDbTreeNode.Column)
                                                {
                                                    Name = pkRes["COLUMN_NAME"].ToString()
                                                };
@@ -574,7 +573,7 @@ namespace LatticeFrameworkStudio
                 {
                     constraintNode.Tag = "fkey";
                     constraintNode.Qualifier = "fk";
-                    constraintNode.Depth = 22;
+                    constraintNode.Depth = ForeignKeyDepth;
 
                     // COLUMNS is joined in the key's own schema, so a table of the same name in
                     // another schema adds no rows.
@@ -613,7 +612,7 @@ namespace LatticeFrameworkStudio
                             var strPtableName = fkRes["PK_TABLE"].ToString();
                             var formatColumnName = strFKColumnName + " -> " + strPtableName;
 
-                            var infoNode = new SchemaNode(formatColumnName, "key", 19)
+                            var infoNode = new SchemaNode(formatColumnName, "key", (int)eDbTreeNode.Column)
                                                {
                                                    Name = strFKColumnName,
                                                    Qualifier = "fk"

@@ -240,7 +240,7 @@ namespace LatticeFrameworkStudio
             root.Tag = parent.Name.ToLower();
 
             if (parent.Attributes["name"] != null)
-                root.Name = parent.Attributes["name"].Value.ToString();
+                root.Name = parent.Attributes["name"].Value;
 
 
             //read attributes..

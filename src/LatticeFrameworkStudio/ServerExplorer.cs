@@ -326,7 +326,7 @@ namespace LatticeFrameworkStudio
 
         private void tvServerExplorer_MouseDown(object sender, MouseEventArgs e)
         {
-            if (e.Button.ToString().Equals("Right"))
+            if (e.Button == MouseButtons.Right)
             {
                 this.tvServerExplorer.SelectedNode = this.tvServerExplorer.GetNodeAt(e.X, e.Y);
             }

@@ -34,8 +34,6 @@ namespace LatticeFrameworkStudio
 
         public SolutionExplorer()
         {
-            EventHandler RefreshHandler = null;
-
             this.InitializeComponent();
             this.tvSolutionExplorer.ImageList = ConfigManager.Instance.GetImageList();
             this.tvSolutionExplorer.AfterCheck += tvSolutionExplorer_AfterCheck;
@@ -51,11 +49,9 @@ namespace LatticeFrameworkStudio
 
                 HideCheckBoxes(this.tvSolutionExplorer.Nodes[0]);
             }
-            if (RefreshHandler == null)
-                RefreshHandler = ReloadTemplates;
             // ConfigManager.Refresh is static, so each template held in selectedTemplates is
             // looked up again whenever the configuration reloads.
-            ConfigManager.Refresh += RefreshHandler;
+            ConfigManager.Refresh += ReloadTemplates;
         }
 
         /// <summary>
@@ -575,7 +571,7 @@ namespace LatticeFrameworkStudio
         {
             // A right-click selects the node under the pointer so the context menu acts on it.
             // Clicking empty space gives null and clears the selection.
-            if (e.Button.ToString().Equals("Right"))
+            if (e.Button == MouseButtons.Right)
             {
                 this.tvSolutionExplorer.SelectedNode = this.tvSolutionExplorer.GetNodeAt(e.X, e.Y);
             }

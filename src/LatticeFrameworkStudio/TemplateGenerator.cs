@@ -152,8 +152,7 @@ namespace LatticeFrameworkStudio
                     status.SchemaName = schemaName;
                     status.TableName = tableName;
 
-                    string s = "Processing " + count.ToString() + " of " + total.ToString() + " tables";
-                    status.Message = s;
+                    status.Message = "Processing " + count.ToString() + " of " + total.ToString() + " tables";
 
                     // A first child with Text "dummy" marks a table whose columns were not loaded
                     // yet; they are read from the database now and replace the placeholder.
@@ -178,8 +177,7 @@ namespace LatticeFrameworkStudio
                     // Example: 3 of 8 tables gives 37.5, which rounds to 38 by banker's rounding.
                     // Total is never zero here because this runs only for an included table.
                     double d = (count/(double) total)*100;
-                    double s1 = Math.Round(d,0);
-                    progress = int.Parse(s1.ToString());
+                    progress = (int)Math.Round(d,0);
                     Worker.ReportProgress(progress, status);
                 }
             }
@@ -267,8 +265,7 @@ namespace LatticeFrameworkStudio
                     status.TableName = tableName;
                     status.Kind = "Entity";
 
-                    string s = "Processing " + count.ToString() + " of " + total.ToString() + " tables";
-                    status.Message = s;
+                    status.Message = "Processing " + count.ToString() + " of " + total.ToString() + " tables";
 
                     //Online generation support..
                     if (gMeta.Children[0].Text == "dummy")
@@ -327,7 +324,7 @@ namespace LatticeFrameworkStudio
                     {
                         string[] stringList = gMeta.Text.Split('.');
                         if (stringList.Length > 1)
-                            tableSchemaName = stringList[0].ToString();
+                            tableSchemaName = stringList[0];
                     }
 
                     outputFileName = 
@@ -347,9 +344,7 @@ namespace LatticeFrameworkStudio
 
                     double d = (count/(double) total)*100;
 
-                    double s1 = Math.Round(d,0);
-
-                    progress = int.Parse(s1.ToString());
+                    progress = (int)Math.Round(d,0);
                     Worker.ReportProgress(progress, status);
 
                     // %entity% in the directory uses the final, singular name, so each table can
