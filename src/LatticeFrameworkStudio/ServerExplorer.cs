@@ -153,14 +153,14 @@ namespace LatticeFrameworkStudio
         {
             // Get host info
             TreeNode host = this.FindRootNode(selectedNode);
-            string url = host.ToolTipText;
+            string dataSourceName = host.ToolTipText;
             string id = host.Name;
 
             // Retrive dictionary column info
-            IDataProvider p = DataSourceFactory.Instance.Create(url);
+            IDataProvider provider = DataSourceFactory.Instance.Create(dataSourceName);
             // The entity's grandparent text is passed along with the entity name, so entities must
             // sit at least two levels below another node.
-            SchemaNode metadata = p.GetEntitySchema(selectedNode.Text, selectedNode.Parent.Parent.Text, id);
+            SchemaNode metadata = provider.GetEntitySchema(selectedNode.Text, selectedNode.Parent.Parent.Text, id);
 
             // Existing children are dropped first so the placeholder child is replaced by the
             // columns.
@@ -245,25 +245,25 @@ namespace LatticeFrameworkStudio
             }
         }
 
-        private void FindRootNode(TreeNode node, ref TreeNode parentNode)
+        private void FindRootNode(TreeNode node, ref TreeNode rootNode)
         {
             if (node.Parent != null)
             {
-                this.FindRootNode(node.Parent, ref parentNode);
+                this.FindRootNode(node.Parent, ref rootNode);
             }
             else
             {
-                parentNode = node;
+                rootNode = node;
             }
         }
 
         private TreeNode FindRootNode(TreeNode node)
         {
-            TreeNode tempNode = null;
+            TreeNode rootNode = null;
 
-            this.FindRootNode(node, ref tempNode);
+            this.FindRootNode(node, ref rootNode);
 
-            return tempNode;
+            return rootNode;
         }
 
         private void contextMenuStrip1_Opening(object sender, CancelEventArgs e)

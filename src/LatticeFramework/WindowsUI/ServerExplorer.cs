@@ -109,7 +109,7 @@ namespace LatticeFramework.WindowsUI
             this.btnDisconnect.Size = new System.Drawing.Size(206, 22);
             this.btnDisconnect.Text = "Disconnect";
             this.btnDisconnect.Visible = false;
-            this.btnDisconnect.Click += new System.EventHandler((e,a)=>{ this.tvServerExplorer.Nodes.Remove(this.selectedNode); });
+            this.btnDisconnect.Click += new System.EventHandler((sender, e)=>{ this.tvServerExplorer.Nodes.Remove(this.selectedNode); });
             // 
             // imageList1
             // 
@@ -197,15 +197,15 @@ namespace LatticeFramework.WindowsUI
         /// Connects with the connection string stored in the root node's tooltip and swaps the
         /// placeholder for the loaded columns.
         /// </summary>
-        void LoadChildNodes(TreeNode e)
+        void LoadChildNodes(TreeNode node)
         {
-            string txtConnectionString = GetRootNode(e).ToolTipText;
-            IDatabaseEngine databaseEngine = DatasourceFactory.Instance.Create(txtConnectionString);
+            string dataSourceName = GetRootNode(node).ToolTipText;
+            IDatabaseEngine databaseEngine = DatasourceFactory.Instance.Create(dataSourceName);
             // Assumes the entity sits two levels below its schema node, whose Text is passed as
             // the owner; a node at another depth gets the wrong owner or a null Parent.
-            DataObject dataObject = databaseEngine.LoadColumns(e.Text, e.Parent.Parent.Text);
-            e.Nodes.Clear();
-            this.PopulateTree(e, dataObject);
+            DataObject dataObject = databaseEngine.LoadColumns(node.Text, node.Parent.Parent.Text);
+            node.Nodes.Clear();
+            this.PopulateTree(node, dataObject);
         }
 
         /// <summary>
@@ -219,11 +219,11 @@ namespace LatticeFramework.WindowsUI
             Cursor.Current = Cursors.WaitCursor;
             tvServerExplorer.BeginUpdate();
 
-            string extensionFullPath = dataObject.Top.Id;
-            if (!contextMenus.ContainsKey(extensionFullPath))
+            string serverKey = dataObject.Top.Id;
+            if (!contextMenus.ContainsKey(serverKey))
             {
                 currentNode = ConfigurationManager.Instance.LoadContextMenu(dataObject.DataSource);
-                contextMenus.Add(extensionFullPath, currentNode);
+                contextMenus.Add(serverKey, currentNode);
             }
 
             TreeNode serverNode = new TreeNode(dataObject.Text);
@@ -246,7 +246,7 @@ namespace LatticeFramework.WindowsUI
         /// Mirrors only visible DataObject children, recursively, copying Id into Name so a node
         /// can be mapped back through GetByKey.
         /// </summary>
-        private void PopulateTree(TreeNode e, DataObject dataObject)
+        private void PopulateTree(TreeNode parentNode, DataObject dataObject)
         {
             TreeNode treeNode;
             foreach (DataObject dtvNode in dataObject.Childs)
@@ -258,12 +258,12 @@ namespace LatticeFramework.WindowsUI
                     treeNode.Tag = dtvNode.Tag;
                     treeNode.ImageIndex = dtvNode.Icon;
                     treeNode.SelectedImageIndex = dtvNode.Icon;
-                    e.Nodes.Add(treeNode);
+                    parentNode.Nodes.Add(treeNode);
 
                     // Children under a "schemas" folder open at once; other levels stay collapsed.
-                    if (e.Tag.ToString() == "schemas")
+                    if (parentNode.Tag.ToString() == "schemas")
                     {
-                        e.Expand();
+                        parentNode.Expand();
                     }
 
                     this.PopulateTree(treeNode, dtvNode);
@@ -275,23 +275,23 @@ namespace LatticeFramework.WindowsUI
         /// Walks up Parent links to the top-level node, whose Name keys dataObjects and
         /// contextMenus.
         /// </summary>
-        private void GetRootNode(TreeNode e, ref TreeNode treeNode)
+        private void GetRootNode(TreeNode node, ref TreeNode rootNode)
         {
-            if (e.Parent != null)
+            if (node.Parent != null)
             {
-                this.GetRootNode(e.Parent, ref treeNode);
+                this.GetRootNode(node.Parent, ref rootNode);
             }
             else
             {
-                treeNode = e;
+                rootNode = node;
             }
         }
 
-        private TreeNode GetRootNode(TreeNode e)
+        private TreeNode GetRootNode(TreeNode node)
         {
-            TreeNode treeNode = null;
-            GetRootNode(e, ref treeNode);
-            return treeNode;
+            TreeNode rootNode = null;
+            GetRootNode(node, ref rootNode);
+            return rootNode;
         }
 
         /// <summary>
@@ -414,7 +414,7 @@ namespace LatticeFramework.WindowsUI
         /// Builds the submenu from the XML child nodes recursively; each child needs a "text"
         /// attribute, and only those with "template" get a click handler.
         /// </summary>
-        void CreateConextMenuSub(ToolStripMenuItem iTem, XmlNode xmlNode)
+        void CreateConextMenuSub(ToolStripMenuItem item, XmlNode xmlNode)
         {
             if (xmlNode.ChildNodes.Count > 0)
             {
@@ -431,19 +431,19 @@ namespace LatticeFramework.WindowsUI
                         subMenuItem.Name = node.Attributes["template"].Value;
                         subMenuItem.Click += new EventHandler(GenerateCodeFromTemplate);
                     }
-                    iTem.DropDownItems.Add(subMenuItem);
+                    item.DropDownItems.Add(subMenuItem);
                     CreateConextMenuSub(subMenuItem, node);
                 }
             }
         }
 
-        void AppendSubMenu(string extensionFullPath)
+        void AppendSubMenu(string serverKey)
         {
             // Drops the item keyed "generate" before adding the new one; RemoveByKey ignores a
             // missing key.
             this.contextMenuStrip1.Items.RemoveByKey("generate");
 
-            XmlNode xmlNode = contextMenus[extensionFullPath];
+            XmlNode xmlNode = contextMenus[serverKey];
             if (xmlNode.Attributes["text"] != null)
             {
                 string key = xmlNode.Attributes["text"].Value;

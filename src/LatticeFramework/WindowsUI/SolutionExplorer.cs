@@ -86,14 +86,14 @@ namespace LatticeFramework.WindowsUI
 
             // TreeViewAction.Unknown marks checks set from code, such as unchecking below, so they
             // skip template handling and do not recurse.
-            tvSolutionExplorer.AfterCheck += new TreeViewEventHandler((e, a) =>
+            tvSolutionExplorer.AfterCheck += new TreeViewEventHandler((sender, e) =>
             {
-                if (a.Action != TreeViewAction.Unknown)
+                if (e.Action != TreeViewAction.Unknown)
                 {
-                    FileInfo f = new FileInfo(a.Node.Text);
+                    FileInfo f = new FileInfo(e.Node.Text);
                     if (f.Extension.ToLower() == ".xslt" || f.Extension.ToLower() == ".xsl")
                     {
-                        TemplateInfo template = ConfigurationManager.Instance.LoadTemplate(a.Node.Tag.ToString());
+                        TemplateInfo template = ConfigurationManager.Instance.LoadTemplate(e.Node.Tag.ToString());
                         if (template == null)
                         {
                             string msg = "Please add the selected template to the template repository first.";
@@ -103,12 +103,12 @@ namespace LatticeFramework.WindowsUI
                             // untouched.
                             if (result == DialogResult.OK)
                             {
-                                a.Node.Checked = false;
+                                e.Node.Checked = false;
                                 return;
                             }
                         }
-                        template.IsInclude = a.Node.Checked;
-                        if (a.Node.Checked)
+                        template.IsInclude = e.Node.Checked;
+                        if (e.Node.Checked)
                         {
                             if (!dictTemplates.ContainsKey(template.Path + template.Name))
                                 dictTemplates.Add(template.Path + template.Name, template);
@@ -118,7 +118,7 @@ namespace LatticeFramework.WindowsUI
                             dictTemplates.Remove(template.Path + template.Name);
                         }
 
-                        tvSolutionExplorer.SelectedNode = a.Node;
+                        tvSolutionExplorer.SelectedNode = e.Node;
                     }                
                 }
             });
@@ -133,9 +133,8 @@ namespace LatticeFramework.WindowsUI
                 SetCheckNode(tvSolutionExplorer.Nodes[0]);
             }
 
-            EventHandler handler = new EventHandler(this.ConfigurationManager_Refresh);
             // A static event: this panel stays subscribed until Dispose removes the handler.
-            ConfigurationManager.Refresh += handler;
+            ConfigurationManager.Refresh += this.ConfigurationManager_Refresh;
         }
         protected override void Dispose(bool disposing)
         {
@@ -173,7 +172,7 @@ namespace LatticeFramework.WindowsUI
             this.tvSolutionExplorer.SelectedImageIndex = 0;
             this.tvSolutionExplorer.Size = new System.Drawing.Size(289, 263);
             this.tvSolutionExplorer.TabIndex = 0;
-            this.tvSolutionExplorer.DoubleClick += new System.EventHandler((e, a) =>
+            this.tvSolutionExplorer.DoubleClick += new System.EventHandler((sender, e) =>
             {
                 if (tvSolutionExplorer.SelectedNode != null)
                 {
